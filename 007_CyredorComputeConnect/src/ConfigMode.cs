@@ -1,0 +1,9 @@
+// ReSharper disable InconsistentNaming
+namespace Cyredor.Compute.Connect;
+
+public enum ConfigMode
+{
+    DEFAULT,
+    PROXY,
+    FUNC_SERVICE,
+}

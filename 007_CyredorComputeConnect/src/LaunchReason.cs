@@ -1,0 +1,8 @@
+namespace Cyredor.Compute.Connect;
+
+public enum LaunchReason
+{
+    Full,
+    Scraps,
+    Timeout,
+}

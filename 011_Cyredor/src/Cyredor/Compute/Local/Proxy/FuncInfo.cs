@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace Cyredor.Compute.Local.Proxy
+{
+    /// <summary>
+    /// Request model pairing an id and job number with the inputs for that call.
+    /// </summary>
+    public class FuncInfo
+    {
+        public int Id { get; set; }
+        public string JobNumber { get; set; }
+        public List<Input> Inputs { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cyredor.Compute.Local.Proxy.Services
+{
+    public interface IComputeLocalConfig
+    {
+        bool HasDeletedOldLibraryVersions { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Cyredor.Compute.Local.Proxy.Services
+{
+    public interface ILocalDiskStorage
+    {
+        Task DeleteUnUsedLibraryUsageAsync();
+
+        Task DeleteOldLibraryVersionsAsync();
+    }
+}
