@@ -32,7 +32,7 @@ namespace Cyredor.Compute.DynFunctions
                 JobTitle = "",
                 DrawingReference = "",
                 CheckedBy = "",
-                Locale = Cyredor.Compute.Connect.PDF.Locale.GB,
+                Locale = Cyredor.Compute.Connect.PDF.Locale.en,
             };
 
             // Both constructor arguments are passed as their defaults.

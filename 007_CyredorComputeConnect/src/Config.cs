@@ -77,6 +77,7 @@ namespace Cyredor.Compute.Connect
 
         public static HttpClient InitClient(Connection connection)
         {
+            if (connection.Mode == ConfigMode.FUNC_SERVICE) { return InitSocketClient(connection); }
             return InitNormal();
 
 

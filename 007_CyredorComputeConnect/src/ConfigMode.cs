@@ -6,4 +6,5 @@ public enum ConfigMode
     DEFAULT,
     PROXY,
     FUNC_SERVICE,
+    LATEST,
 }

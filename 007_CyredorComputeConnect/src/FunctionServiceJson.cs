@@ -8,11 +8,8 @@ namespace Cyredor.Compute.Connect;
 /// </summary>
 public class FunctionServiceJson
 {
-    [JsonPropertyName("semaName")]
     public string? SemaName { get; set; }
-    [JsonPropertyName("socketLoc")]
     public string? SocketLoc { get; set; }
-    [JsonPropertyName("serverTxtLoc")]
     public string? ServerTxtLoc { get; set; }
 
     public FunctionServiceJson() { }

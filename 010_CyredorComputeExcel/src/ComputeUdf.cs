@@ -86,11 +86,11 @@ namespace Cyredor.Compute.Excel
 					argsDictionary[inputName] = inputs[i];					
 				}
 				
-				// Only the plain Results option asks for ResultType.None; every other output
-				// option asks for Raw.
+				// Only the plain Results option asks for ResultType.Mini; every other output
+				// option asks for Full.
 				Call.ResultType resultType = (UserWants)userWants == ComputeUdf.UserWants.Results ?
-					Call.ResultType.None :
-					Call.ResultType.Raw;
+					Call.ResultType.Mini :
+					Call.ResultType.Full;
 
 				object result;
 
@@ -98,9 +98,9 @@ namespace Cyredor.Compute.Excel
 				{
 					var syncResult = await global::Cyredor.Compute.Connect.Call.ExecuteCalculationAsync(Client.Connection,
 						Lookup.idToCalcs[_calcId],
-						queueCall: false,
+						batch: false,
 						inputs: argsDictionary,
-						resultType, downloadFiles: false, dryRun: false, watch: true);
+						resultType, logToPosthog: true);
 					result = Json.ParseResultJson(syncResult.Output);
 				}
 				else
@@ -721,7 +721,7 @@ namespace Cyredor.Compute.Excel
 			string fileExtension = Path.GetExtension(responseUri.LocalPath);
 			string directory = Path.GetDirectoryName(userFilePath);
 			
-			string fileName = fnc.GetFileName(fileNameExUser, fileExtension);
+			string fileName = fnc.GetFileName(fileNameExUser, extension: fileExtension);
 			string pathCombined = Path.Combine(directory, fileName);
 
 			// Blocks the calling thread until the download completes.

@@ -513,7 +513,7 @@ namespace Cyredor.Compute.Gh
 					// others by i stays in range.
 					for (int i = 0; i < inputData.First().Value.Count; i++)
 					{
-						Call.ResultType resultType = Call.ResultType.Results;
+						Call.ResultType resultType = Call.ResultType.Mini;
 
 						// Create a dictionary to store parameters for the current call
 						var paramsList = new Dictionary<string, object>();
@@ -534,7 +534,7 @@ namespace Cyredor.Compute.Gh
 									{
 										var flag = (Boolean)reportFlag;
 										if (flag)
-											resultType = Call.ResultType.Report;
+											resultType = Call.ResultType.Full;
 									}
 								}
 							}

@@ -158,7 +158,7 @@ namespace Cyredor.Compute.Dyn.Nodes
                 GetTopology(obj);
 
                 // Handle reporting if necessary
-                var resultType = Call.ResultType.Basic;
+                var resultType = Call.ResultType.Mini;
                 // Clears the warnings from the last run before the new request is sent.
                 ClearErrorsAndWarnings();
                 if (_report)
@@ -167,7 +167,7 @@ namespace Cyredor.Compute.Dyn.Nodes
                 }
 
                 // Execute calculation and store responses
-                if (resultType == Call.ResultType.Basic || count < _batchSize)
+                if (resultType == Call.ResultType.Mini || count < _batchSize)
                 {
                     var inputs = new Dictionary<string, object>();
                     foreach (var item in data)

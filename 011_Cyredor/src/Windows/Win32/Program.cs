@@ -81,7 +81,7 @@ static void RunProxy(string[] args)
     {
         // This must be set before any later step in this callback talks to the remote server or
         // storage.
-        Config.Mode = ConfigMode.Local; // do not change, key to local proxy working
+        Config.Mode = ConfigMode.PROXY; // do not change, key to local proxy working
         var server = app.Services.GetRequiredService<IServer>();
         var addressFeature = server.Features.Get<Microsoft.AspNetCore.Hosting.Server.Features.IServerAddressesFeature>()!;
         var addresses = addressFeature.Addresses.ToArray();

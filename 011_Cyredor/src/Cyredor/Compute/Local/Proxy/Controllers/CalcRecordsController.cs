@@ -71,7 +71,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             string client = "dramezo-local-proxy",
             string jobNumber = "0000000",
             bool isBatch = false,
-            ResultType resultType = ResultType.NoLogs,
+            ResultType resultType = ResultType.Mini,
             bool useFanOut = false,
             bool parallel = false
             )
@@ -91,7 +91,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             string client = "",
             string jobNumber = "",
             bool isBatch = false,
-            ResultType resultType = ResultType.NoLogs,
+            ResultType resultType = ResultType.Mini,
             bool useFanOut = false,
             int major=-1,
             int minor=-1,
@@ -135,7 +135,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             string client = "dramezo-local-proxy",
             string jobNumber = "0000000",
             bool isBatch = false,
-            ResultType resultType = ResultType.NoLogs,
+            ResultType resultType = ResultType.Mini,
             bool useFanOut = false,
             bool parallel = false
         )

@@ -51,7 +51,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
 
             // Blocks on the call; a failure throws, which skips the marking below and ends this
             // run.
-            string result = Call.GenericAsync(connection, "calcs/rawusage", serialisedData, CallType.Post).Result;
+            string result = Call.GenericAsync(connection, "calcs/rawusage", serialisedData, CallType.POST).Result;
         }
 
         private void DoWork(object? state)

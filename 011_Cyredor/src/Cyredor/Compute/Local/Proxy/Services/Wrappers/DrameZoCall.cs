@@ -18,7 +18,7 @@ public class DrameZoCall : IDrameZoCall
         return response;
     }
 
-    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, Calc calc, bool batch, Dictionary<string, object> inputs = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.JSON)
+    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, Calc calc, bool batch, Dictionary<string, object> inputs = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.Mini)
     {
         var response = await Connect.Call.ExecuteCalculationAsync(connection, calc, batch, inputs, resultType);
         return response;
@@ -27,7 +27,7 @@ public class DrameZoCall : IDrameZoCall
     /// <summary>
     /// The defaults of -1 and "" are passed on unchanged to Connect.Call.
     /// </summary>
-    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, int calcID = -1, bool batch = false, Dictionary<string, object> inputs = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.JSON, string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1)
+    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, int calcID = -1, bool batch = false, Dictionary<string, object> inputs = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.Mini, string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1)
     {
         var response = await Connect.Call.ExecuteCalculationAsync(connection, calcID, batch, inputs, resultType, persistentCalcId, major, minor, patch);
         return response;
@@ -37,7 +37,7 @@ public class DrameZoCall : IDrameZoCall
     /// This overload differs only in taking a raw string body instead of an inputs dictionary. A
     /// call that leaves both unset is ambiguous, because both parameters default to null.
     /// </summary>
-    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, int calcID = -1, bool batch = false, string body = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.JSON, string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1)
+    public async Task<CalcRecord> ExecuteCalculationAsync(Connect.Connection connection, int calcID = -1, bool batch = false, string body = null, Connect.Call.ResultType resultType = Connect.Call.ResultType.Mini, string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1)
     {
         var response = await Connect.Call.ExecuteCalculationAsync(connection, calcID, batch, body, resultType, persistentCalcId, major, minor, patch);
         return response;
@@ -66,7 +66,7 @@ public class DrameZoCall : IDrameZoCall
     /// for more.
     /// </summary>
     public async Task<List<LibraryVersion>> GetLibrariesVersionsAsync(Connect.Connection connection, int libraryId,
-        int limit = 1, bool library = false, bool calcs = false, bool io = false, Connect.Call.PublishingStatus status = Connect.Call.PublishingStatus.Release, bool prerelease = false)
+        int limit = 1, bool library = false, bool calcs = false, bool io = false, Connect.Call.PublishingStatus status = Connect.Call.PublishingStatus.Published, bool prerelease = false)
     {
         var response = await Connect.Call.GetLibrariesVersionsAsync(connection, libraryId, limit, library, calcs, io, status, prerelease);
         return response;

@@ -14,7 +14,7 @@ namespace Cyredor.Compute.Local.Proxy.Services.Wrappers
         Task<List<Calc>> GetCalcsByPersistentCalcIdAsync(Connection connection, string persistentCalcId, bool latest = true, string fields = "", int major = -1, int minor = -1, int patch = -1, int limit = 0);
         Task<List<Calc>> GetCalcVersionsAsync(Connection connection, int calcId, int limit = 10, bool prerelease = false);
         Task<List<Library>> GetLibrariesAsync(Connection connection, bool latestOnly = true);
-        Task<List<LibraryVersion>> GetLibrariesVersionsAsync(Connection connection, int libraryId, int limit = 1, bool library = false, bool calcs = false, bool io = false, Call.PublishingStatus status = Call.PublishingStatus.VALIDATED, bool prerelease = false);
+        Task<List<LibraryVersion>> GetLibrariesVersionsAsync(Connection connection, int libraryId, int limit = 1, bool library = false, bool calcs = false, bool io = false, Call.PublishingStatus status = Call.PublishingStatus.Published, bool prerelease = false);
         Task<Library> GetLibraryAsync(Connection connection, int libraryId);
         Task<LibraryVersion> GetLibraryVersionAsync(Connection connection, int libraryId, bool library = false, bool calcs = false, bool io = false);
         Task<User> GetUserAsync(Connection connection, string userEmail);
@@ -27,7 +27,7 @@ namespace Cyredor.Compute.Local.Proxy.Services.Wrappers
             int calcID = -1,
             bool batch = false,
             Dictionary<string, dynamic>? inputs = null,
-            Call.ResultType resultType = Call.ResultType.Default,
+            Call.ResultType resultType = Call.ResultType.Mini,
             string persistentCalcId = "",
             int major = -1,
             int minor = -1,
@@ -37,7 +37,7 @@ namespace Cyredor.Compute.Local.Proxy.Services.Wrappers
             int calcID = -1,
             bool batch = false,
             string body = null,
-            Call.ResultType resultType = Call.ResultType.Default,
+            Call.ResultType resultType = Call.ResultType.Mini,
             string persistentCalcId = "",
             int major = -1,
             int minor = -1,
@@ -48,6 +48,6 @@ namespace Cyredor.Compute.Local.Proxy.Services.Wrappers
             Calc calc,
             bool batch,
             Dictionary<string, dynamic>? inputs = null,
-            Call.ResultType resultType = Call.ResultType.Default);
+            Call.ResultType resultType = Call.ResultType.Mini);
     }
 }
