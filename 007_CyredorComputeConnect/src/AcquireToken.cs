@@ -23,7 +23,7 @@ namespace Cyredor.Compute.Connect
             app = PublicClientApplicationBuilder
                 .Create(Config.ClientId ?? clientId)
                 .WithRedirectUri("http://localhost")
-                .WithAuthority(new Uri($@"https://login.microsoftonline.com/{Config.TenantId ?? tenantId}/v2.0"), true)
+                .WithAuthority(new Uri($@"{Config.Authority}{Config.TenantId ?? tenantId}/v2.0"), true)
                 .Build();
 
             // Persisting the user token cache lets the silent call below reuse an earlier sign-in
@@ -67,7 +67,7 @@ namespace Cyredor.Compute.Connect
             IConfidentialClientApplication app;
             app = ConfidentialClientApplicationBuilder
                 .Create(Config.ClientId ?? clientID)
-                .WithAuthority(new Uri($@"https://login.microsoftonline.com/{Config.TenantId ?? tenantID}/v2.0"), true)
+                .WithAuthority(new Uri($@"{Config.Authority}{Config.TenantId ?? tenantID}/v2.0"), true)
                 .WithClientSecret(clientSecret)
                 .Build();
 

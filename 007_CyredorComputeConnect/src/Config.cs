@@ -22,6 +22,7 @@ namespace Cyredor.Compute.Connect
         public static string ServerConfigFilepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyredor", "Compute", "server.txt");
         public static readonly string ProxyConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyredor", "Compute", $"localProxy.txt");
         public static string DefaultRemoteServer = "https://compute-api.example/api/";
+        public static readonly string PdfServiceFilePath = Path.Combine(CacheDir, "pdfService.txt");
 
         public const string ClientIdEnvVarName = "COMPUTE_CLIENTID";
         public const string ClientSecretEnvVarName = "COMPUTE_CLIENTSECRET";
@@ -35,6 +36,7 @@ namespace Cyredor.Compute.Connect
         public static string? ClientId = null;
         public static string? ComputeApiID = null;
         public static string? TenantId = null;
+        public static string Authority = "https://login.microsoftonline.com/";
 
         /// <summary>
         /// Outside function-service mode, the client, API and tenant ids are read from auth.json
@@ -58,6 +60,10 @@ namespace Cyredor.Compute.Connect
                     if (authFile.ContainsKey("tenantId"))
                     {
                         TenantId = authFile["tenantId"];
+                    }
+                    if (authFile.ContainsKey("authority"))
+                    {
+                        Authority = authFile["authority"];
                     }
 
                 }

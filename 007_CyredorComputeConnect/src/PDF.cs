@@ -154,7 +154,7 @@ public static class PDF
         var body = JsonConvert.SerializeObject(newArgs);
 
         // Get the url of the pdf conversion service
-        var pdfserviceurl = "https://compute-web-pdf.example/";
+        var pdfserviceurl = File.Exists(Config.PdfServiceFilePath) ? File.ReadAllText(Config.PdfServiceFilePath).Trim() : "https://compute-web-pdf.example/";
 
         // The client is shared, and its default Authorization header is overwritten on every call;
         // concurrent calls with different connections can race on it.

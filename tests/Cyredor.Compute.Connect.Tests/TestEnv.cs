@@ -16,6 +16,7 @@ public static class TestEnv
     {
         Directory.CreateDirectory(Path.Combine(DataHome, "Cyredor", "Compute"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+        Cyredor.Compute.Tests.StandIn.Init(Path.Combine(DataHome, "Cyredor", "Compute"));
     }
 }
 

@@ -1,0 +1,88 @@
+// Stand-in for the remote compute API's catalogue: fills 012's ComputeContext from calculation
+// libraries written with 014's attributes. Each distinct [Revision] in a library is one library
+// version, holding the calcs as they stood at that revision.
+using System.Globalization;
+using System.Reflection;
+using Cyredor.Compute.DotNetSdk.Attributes;
+using Cyredor.Compute.DotNetSdk.FileIO.Interfaces;
+using Cyredor.Compute.Models;
+
+namespace Cyredor.Compute.Stubs.ComputeApi;
+
+public static class Catalog
+{
+    /// <summary>The calc methods by Calc.Fullname.</summary>
+    public static readonly Dictionary<string, MethodInfo> Methods = new();
+
+    public static void Fill(ComputeContext db, int libraryId, string path)
+    {
+        var assembly = Assembly.LoadFrom(Path.GetFullPath(path));
+        var name = assembly.GetName().Name!;
+        var methods = assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
+            .Where(m => m.GetCustomAttribute<CalculationAttribute>() != null).ToList();
+        foreach (var m in methods) Methods[FullName(m)] = m;
+
+        var library = new Library { LibraryId = libraryId, Name = name, Slug = name.ToLowerInvariant(), Assembly = Path.GetFileName(path), UserId = 1 };
+        db.Libraries.Add(library);
+        var versions = methods.SelectMany(m => m.GetCustomAttributes<RevisionAttribute>()).Select(Version).Distinct().Order();
+        foreach (var v in versions)
+        {
+            var libraryVersion = new LibraryVersion(v.ToString(), $"{name} {v}", 1, path)
+            {
+                Library = library, LibraryStatusId = 1, LibraryVersionPublishingStatusId = 1, LibraryVersionStatusId = 1, Framework = "6", OS = "windows"
+            };
+            db.LibraryVersions.Add(libraryVersion);
+            foreach (var m in methods)
+            {
+                var revisions = m.GetCustomAttributes<RevisionAttribute>().Where(r => Version(r) <= v).OrderBy(Version).ToList();
+                if (revisions.Count > 0) db.Calcs.Add(MakeCalc(m, revisions, libraryVersion, library.Slug));
+            }
+        }
+        db.SaveChanges();
+    }
+
+    public static string FullName(MethodInfo m) => $"{m.DeclaringType!.FullName}.{m.Name}";
+
+    private static Version Version(RevisionAttribute r) => new(r.Major, r.Minor, r.Patch);
+
+    private static Calc MakeCalc(MethodInfo m, List<RevisionAttribute> revisions, LibraryVersion libraryVersion, string slug)
+    {
+        var attribute = m.GetCustomAttribute<CalculationAttribute>()!;
+        var latest = Version(revisions.Last());
+        var inputs = m.GetParameters().Select(p => (p, a: p.GetCustomAttribute<InputAttribute>())).Where(x => x.a != null).ToList();
+        var outputs = m.GetCustomAttributes<OutputAttribute>().ToList();
+        return new Calc
+        {
+            Name = attribute.Title,
+            Description = attribute.Description,
+            AuthorEmail = attribute.AuthorEmail,
+            LevelOfReviewId = (int)attribute.LOR,
+            LevelOfReview = attribute.LOR.ToString(),
+            Fullname = FullName(m),
+            Api = $"POST /{slug}/{m.DeclaringType!.Name}/{m.Name}".ToLowerInvariant(),
+            IsStatic = true,
+            PersistentCalcID = m.GetCustomAttribute<PersistentCalcIDAttribute>()?.PersistentCalcID,
+            Version = latest.ToString(), Revision = latest.ToString(), Major = latest.Major, Minor = latest.Minor, Patch = latest.Build,
+            Revisions = revisions.Select(r => Version(r).ToString()).ToList(),
+            ChangeLog = revisions.Select(r => new ChangeLogEntry { Revision = Version(r).ToString(), Description = r.Changelog }).ToList(),
+            Tags = m.GetCustomAttributes<TagAttribute>().Select(t => t.Tag).ToList(),
+            LibraryVersion = libraryVersion,
+            HasFileOutputs = outputs.Any(o => o is FileOutputAttribute),
+            Inputs = inputs.Select((x, i) => new Input
+            {
+                Name = x.a!.Name ?? x.p.Name!, Description = x.a.Description, Units = x.a.Units, Latex = x.a.LaTeX, Index = i, VariableName = x.p.Name!,
+                Type = x.p.ParameterType.FullName,
+                IsFile = typeof(IBaseComputeFile).IsAssignableFrom(x.p.ParameterType),
+                FileTypes = (x.a as FileInputAttribute)?.FileTypes?.ToList() ?? new List<string>(),
+                Values = x.p.ParameterType.IsEnum ? Enum.GetNames(x.p.ParameterType).ToList() : new List<string>(),
+                IsOptional = x.p.HasDefaultValue,
+                DefaultValue = x.p.HasDefaultValue ? Convert.ToString(x.p.DefaultValue, CultureInfo.InvariantCulture) : null,
+            }).ToList(),
+            Outputs = outputs.Select((o, i) => new Output
+            {
+                Name = o.Name, Description = o.Description, Units = o.Units, Latex = o.LaTeX, Index = i, Type = o.Type?.FullName,
+                IsFile = o is FileOutputAttribute, FileType = (o as FileOutputAttribute)?.FileType,
+            }).ToList(),
+        };
+    }
+}
