@@ -29,7 +29,7 @@ public static class Catalog
         {
             var libraryVersion = new LibraryVersion(v.ToString(), $"{name} {v}", 1, path)
             {
-                Library = library, LibraryStatusId = 1, LibraryVersionPublishingStatusId = 1, LibraryVersionStatusId = 1, Framework = "6", OS = "windows"
+                Library = library, LibraryStatusId = 1, LibraryVersionPublishingStatusId = 1, LibraryVersionStatusId = 1, Framework = "6", OS = "windows", LocalStatus = 1
             };
             db.LibraryVersions.Add(libraryVersion);
             foreach (var m in methods)

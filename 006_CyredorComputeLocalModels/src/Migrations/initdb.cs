@@ -6,8 +6,6 @@ using Cyredor.Compute.Local.Models;
 
 namespace Cyredor.Compute.Local.Models.Migrations
 {
-    [DbContext(typeof(ComputeLocalContext))]
-    [Migration("20220913145238_init-db")]
     public partial class initdb : Migration
     {
     }

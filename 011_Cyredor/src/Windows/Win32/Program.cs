@@ -26,7 +26,7 @@ static void RunProxy(string[] args)
 
     builder.Services.AddControllers().AddNewtonsoftJson();
     builder.Services.AddScoped<IServerHandler, ServerHandler>();
-    builder.Services.AddScoped<IDownloadQueue, DownloadQueue>();
+    builder.Services.AddScoped<IDownloadQueue, Cyredor.Compute.Local.Proxy.Services.DownloadQueue>();
     builder.Services.AddScoped<IFunctionRequest, FunctionRequest>();
     builder.Services.AddScoped<IPersistentIdCache, PersistentIdCache>();
     builder.Services.AddScoped<IDrameZoServiceFactory, DrameZoServiceFactory>();

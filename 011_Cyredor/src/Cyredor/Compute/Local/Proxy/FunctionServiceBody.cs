@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using Cyredor.Compute.Local.Proxy.Data;
 
 namespace Cyredor.Compute.Local.Proxy
 {

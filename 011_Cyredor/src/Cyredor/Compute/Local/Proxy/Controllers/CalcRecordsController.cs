@@ -10,6 +10,8 @@ using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using Calc = Cyredor.Compute.Local.Models.Calc;
 using ResultType = Cyredor.Compute.Connect.Call.ResultType;
+using Input = Cyredor.Compute.Local.Proxy.Data.Input;
+using InvokeFullInput = Cyredor.Compute.Local.Proxy.Data.InvokeFullInput;
 
 namespace Cyredor.Compute.Local.Proxy.Controllers
 {
@@ -165,7 +167,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
                         return await FullRemote(JsonConvert.SerializeObject(body), calcId, client, jobNumber, isBatch, resultType, serverAddress);
                     }
                     LocalLibraryVersion localLibraryVersion = await GetLocalLibraryVersion(calc); 
-                    if (localLibraryVersion.InstallationStatus == InstallationStatus.NotInstalled)
+                    if ((InstallationStatus)localLibraryVersion.InstallationStatus == InstallationStatus.NotInstalled)
                     {
                         return await FullRemote(JsonConvert.SerializeObject(body), calcId, client, jobNumber, isBatch, resultType, serverAddress);
                     }

@@ -48,7 +48,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
         [HttpDelete]
         public async Task<bool> DeleteAll()
         {
-            var lvs = _context.LibraryVersions;
+            var lvs = _context.LibraryVersions.ToList();
 
             foreach (var lv in lvs)
             {
@@ -59,7 +59,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             return true;
         }
 
-        [HttpDelete("{libraryId}")]
+        [HttpDelete("{libraryVersionId}")]
         public async Task<bool> DeleteSingle(int libraryVersionId, int serverId)
         {
             var libraryVersion = _context.LibraryVersions.Where(x => x.LibraryVersionId == libraryVersionId && x.ServerId == serverId).First();
@@ -73,6 +73,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
                 DeleteFolder(libraryVersionId, libraryVersion.ServerId);
             });
             await Task.WhenAll(updateTask, deleteFolderTask);
+            _context.SaveChanges();
 
             return true;
         }

@@ -51,9 +51,9 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
                     _ => default
                 };
 
-                if (path.StartsWith("/api"))
+                if (path.StartsWith("/api/"))
                 {
-                    path = path[4..^0];
+                    path = path[5..^0];
                 }
 
                 try

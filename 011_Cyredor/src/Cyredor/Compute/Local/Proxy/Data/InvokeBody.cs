@@ -31,7 +31,7 @@ public class InvokeBody
     /// <summary>
     /// A list of inputs for the invoked method
     /// </summary>
-    public List<InvokeInput> Inputs { get; set; }
+    public List<Input> Inputs { get; set; }
     /// <summary>
     /// Flag for when to update input cache by running an additional script
     /// </summary>
@@ -50,7 +50,7 @@ public class InvokeBody
 /// <summary>
 /// Each input sent by the HTTP body to local back-end
 /// </summary>
-public class InvokeInput
+public class Input
 {
     /// <summary>
     /// Name of the property for input
@@ -64,6 +64,29 @@ public class InvokeInput
     /// Type of the input
     /// </summary>
     public string Type { get; set; }
+    public bool IsOptional { get; set; }
+    public string DefaultValue { get; set; }
+}
+
+/// <summary>
+/// One of the calc's inputs, as the function host is told of all of them
+/// </summary>
+public class InvokeFullInput
+{
+    public InvokeFullInput(Local.Models.Input input)
+    {
+        Name = input.Name;
+        Type = input.Type;
+        Index = input.Index;
+        IsOptional = input.IsOptional;
+        DefaultValue = input.DefaultValue;
+    }
+
+    public string Name { get; set; }
+    public string Type { get; set; }
+    public int Index { get; set; }
+    public bool IsOptional { get; set; }
+    public string DefaultValue { get; set; }
 }
 
 

@@ -35,7 +35,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
                     // pair is queued only once.
                     if (!Contains(calcId, serverUrl))
                     {
-                        _context.DownloadQueue.Add(new Models.DownloadQueue
+                        _context.DownloadQueue.Add(new Local.Models.DownloadQueue
                         {
                             CalcId = calcId,
                             ServerUrl = serverUrl,
@@ -55,7 +55,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
             }
         }
 
-        public Models.DownloadQueue Get()
+        public Local.Models.DownloadQueue Get()
         {
             lock (dbLock)
             {

@@ -64,7 +64,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
 						RemoteServer remoteServer = serverHandler.GetServer(currCalc.ServerUrl);
 
 						// run download process based only on calc
-						if (!context.Calcs.Any(c => c.CalcId == currCalc.CalcId && c.ServerId == currCalc.ServerId))
+						if (!context.Calcs.Any(c => c.CalcId == currCalc.CalcId && c.ServerId == remoteServer.ServerId))
 						{
 							await FullDownload(currCalc, context, remoteServer, functionRequest);
 						}

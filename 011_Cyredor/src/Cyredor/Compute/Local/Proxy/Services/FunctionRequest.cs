@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text;
+using Input = Cyredor.Compute.Local.Proxy.Data.Input;
 
 namespace Cyredor.Compute.Local.Proxy.Services
 {

@@ -14,7 +14,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
         /// <summary>
         /// Returns the oldest item without removing it.
         /// </summary>
-        public Models.DownloadQueue Get();
+        public Local.Models.DownloadQueue Get();
 
         public int Count();
 
