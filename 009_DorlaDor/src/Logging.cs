@@ -16,7 +16,7 @@ namespace DorlaDor
             // Configure Sentry to set the user in scope
             SentrySdk.ConfigureScope(scope =>
             {
-                scope.User = new User
+                scope.User = new SentryUser
                 {
                     Username = Environment.UserName
                 };

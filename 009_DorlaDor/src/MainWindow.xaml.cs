@@ -46,11 +46,11 @@ namespace DorlaDor
             {
                 if (fullLogging)
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.AugaMaiaUpdater, Serilog.Events.LogEventLevel.Information);
+                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Information);
                 }
                 else
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.AugaMaiaUpdater, Serilog.Events.LogEventLevel.Fatal);
+                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Fatal);
                 }
 
                 Logging.Initiatilise();

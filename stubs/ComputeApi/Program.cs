@@ -236,6 +236,10 @@ api.MapPost("/calcrecords/bypersistentcalcid", (ComputeContext db, HttpRequest r
         .OrderByDescending(c => c.LibraryVersion.Major).ThenByDescending(c => c.LibraryVersion.Minor).ThenByDescending(c => c.LibraryVersion.Patch).FirstOrDefault(),
         jobNumber, isBatch, client, resultType));
 
+// The job directory search (003's ADS.GetJobs) over the job codes in jobs.json.
+var jobs = JsonConvert.DeserializeObject<List<string>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "jobs.json")))!;
+api.MapGet("/jobs", (string? search) => Json(jobs.Where(j => j.Contains(search ?? "", StringComparison.OrdinalIgnoreCase)).Select(j => new { JobCode = j }).ToList()));
+
 // File storage: a folder to upload a calc's file inputs into, the Data Lake requests the Azure
 // SDK makes on it (create, append, flush), and downloads of file outputs.
 api.MapGet("/calcrecords/InputUploadLink", () =>

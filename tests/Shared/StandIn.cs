@@ -33,7 +33,7 @@ public static class StandIn
         File.WriteAllText(Path.Combine(_settings, "server.txt"), Address + "api/");
         File.WriteAllText(Path.Combine(_settings, "pdfService.txt"), Address + "pdf");
         if (_process != null) return;
-        var dll = Path.Combine(Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", Path.Combine("stubs", "ComputeApi")), "ComputeApi.dll");
+        var dll = Path.Combine(Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", Path.Combine("stubs", "ComputeApi")).Replace("net10.0-windows", "net10.0"), "ComputeApi.dll");
         var data = Path.Combine(Path.GetTempPath(), "cyredor-computeapi-" + Port);
         var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --port {Port} --data \"{data}\" --cert {CertFolder}") { RedirectStandardOutput = true };
         info.Environment["COMPUTE_CLIENTID"] = "test-client";
