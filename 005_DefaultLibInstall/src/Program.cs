@@ -19,9 +19,10 @@ namespace DefaultLibInstall
         {
             // Initial count 0 means this process cannot acquire the semaphore unless another
             // process releases it first.
-            using var mutex = new Semaphore (0, 1, "DRAMEZO_PROXY_STARTUP_SEMAPHORE" );
+            // Named semaphores exist only on Windows; elsewhere the install goes on without the wait.
+            using var mutex = OperatingSystem.IsWindows() ? new Semaphore (0, 1, "DRAMEZO_PROXY_STARTUP_SEMAPHORE" ) : null;
             // Waits at most ten seconds; on timeout nothing is installed and the program exits.
-            if (mutex.WaitOne (10000))
+            if (mutex == null || mutex.WaitOne (10000))
             {
                 List<int> libIds = new List<int>() { 14 };
 
