@@ -1,6 +1,5 @@
 using Cyredor.Compute.Connect;
 using Cyredor.Compute.Excel.Models;
-using Cyredor.Compute.Resources.Models;
 using Newtonsoft.Json;
 
 namespace Cyredor.Compute.Excel

@@ -1,7 +1,7 @@
 using System.Runtime.Caching;
 using Cyredor.Compute.Excel.XMLSettings;
 using ExcelDna.Integration;
-using Cyredor.Compute.DesktopUtils.Logging;
+using static Cyredor.Compute.DesktopUtils.Logging;
 using Cyredor.Compute.Connect;
 
 namespace Cyredor.Compute.Excel

@@ -287,7 +287,7 @@ namespace Cyredor.Compute.Excel
         /// </summary>
         public static string XmlEscape(string unescaped)
         {
-            return unescaped.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&rt;");
+            return unescaped.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace Cyredor.Compute.Excel
         /// </summary>
         public static string XmlUnescape(string escaped)
         {
-            return escaped.Replace("&amp;", "&").Replace("&lt;", "<").Replace("&rt;", ">");
+            return escaped.Replace("&amp;", "&").Replace("&lt;", "<").Replace("&gt;", ">");
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using Cyredor.Compute.Connect;
+using Logging = Cyredor.Compute.DesktopUtils.Logging;
 using Sentry;
 using Serilog;
 

@@ -9,10 +9,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using System.Threading.Tasks;
 using Cyredor.Compute.DesktopUtils;
-using Cyredor.Compute.DesktopUtils.Models;
-using Cyredor.Compute.DesktopUtils.WPF;
-using Cyredor.Compute.DesktopUtils.Logging;
-using Validation;
+using static Cyredor.Compute.DesktopUtils.Logging;
 using System.Diagnostics;
 using ExcelDna.Integration;
 

@@ -1,5 +1,5 @@
 using Cyredor.Compute.DesktopUtils;
-using Cyredor.Compute.DesktopUtils.Logging;
+using static Cyredor.Compute.DesktopUtils.Logging;
 using FuzzySharp;
 using System;
 using System.Collections.Generic;

@@ -14,6 +14,8 @@ using Cyredor.Compute.Excel.Services;
 using Cyredor.Compute.Models;
 using ExcelDna.Integration;
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
+using PostHog = Cyredor.Compute.DesktopUtils.PostHog;
 
 namespace Cyredor.Compute.Excel
 {

@@ -1,6 +1,5 @@
 using Cyredor.Compute.Models;
 using ExcelDna.Integration;
-using ExcelDna.Registration.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

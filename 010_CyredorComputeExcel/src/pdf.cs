@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using HtmlAgilityPack;
 using Cyredor.Compute.DesktopUtils;
-using Cyredor.Compute.DesktopUtils.Logging;
+using static Cyredor.Compute.DesktopUtils.Logging;
 
 namespace Cyredor.Compute.Excel
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Validation;
-using Cyredor.Compute.DesktopUtils.Logging;
-using Cyredor.Compute.DesktopUtils.WPF;
+using static Cyredor.Compute.DesktopUtils.Logging;
 
 
 namespace Cyredor.Compute.Excel

@@ -59,7 +59,7 @@ public static class Catalog
             LevelOfReviewId = (int)attribute.LOR,
             LevelOfReview = attribute.LOR.ToString(),
             Fullname = FullName(m),
-            Api = $"POST /{slug}/{m.DeclaringType!.Name}/{m.Name}".ToLowerInvariant(),
+            Api = $"{slug}_{m.DeclaringType!.Name}_{m.Name}".ToLowerInvariant(),
             IsStatic = true,
             PersistentCalcID = m.GetCustomAttribute<PersistentCalcIDAttribute>()?.PersistentCalcID,
             Version = latest.ToString(), Revision = latest.ToString(), Major = latest.Major, Minor = latest.Minor, Patch = latest.Build,

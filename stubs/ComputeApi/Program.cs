@@ -100,9 +100,10 @@ api.MapGet("/users", (ComputeContext db) => Json(db.Users.ToList()));
 api.MapGet("/users/{email}", (ComputeContext db, string email) => Json(db.Users.FirstOrDefault(u => u.Username == email)));
 
 IQueryable<LibraryVersion> Newest(IQueryable<LibraryVersion> q) => q.OrderByDescending(v => v.Major).ThenByDescending(v => v.Minor).ThenByDescending(v => v.Patch);
+// A library version asked for without fields comes whole: with its library, calcs and their io.
 IQueryable<LibraryVersion> Versions(ComputeContext db, string? fields)
 {
-    var f = (fields ?? "").Split(',');
+    var f = (fields ?? "library,calcs,io").Split(',');
     IQueryable<LibraryVersion> q = db.LibraryVersions;
     if (f.Contains("library")) q = q.Include(v => v.Library);
     if (f.Contains("calcs")) q = q.Include(v => v.Calcs);

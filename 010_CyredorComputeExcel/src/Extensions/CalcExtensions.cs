@@ -1,5 +1,4 @@
 using Cyredor.Compute.Models;
-using Cyredor.Compute.Excel.DNAExtensions;
 using System;
 using Newtonsoft.Json.Linq;
 using System.Linq;

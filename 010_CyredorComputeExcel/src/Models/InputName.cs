@@ -1,4 +1,3 @@
-using Cyredor.Compute.Excel.DNAExtensions;
 using Cyredor.Compute.Excel.Extensions;
 using Cyredor.Compute.Models;
 using ExcelDna.Integration;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Cyredor.Compute.DesktopUtils.Logging;
+using static Cyredor.Compute.DesktopUtils.Logging;
 
 namespace Cyredor.Compute.Excel.XMLSettings
 {
@@ -15,7 +15,11 @@ namespace Cyredor.Compute.Excel.XMLSettings
         public string Value { get; set; }
         public string SettingsMessage { get; set; } = "";
 
-        public Dictionary<string, object> AdditionalProps { get; set; } = new Dictionary<string, object>();
+        public Dictionary<string, object> AdditionalProps { get; set; } = new Dictionary<string, object>()
+        {
+            {"WorkbookPath", ""},
+            {"UpdatedAt", DateTime.MinValue}
+        };
 
         /// <summary>
         /// Cached for the session; once non-empty, CheckJobNumberValidity skips every check and
@@ -86,14 +90,14 @@ namespace Cyredor.Compute.Excel.XMLSettings
 
             // Uses whole days, so 30 days and 23 hours still counts as fresh; a stored value older
             // than 30 days is Stale. The cast throws if "UpdatedAt" is absent.
-            if ((DateTime.Now - (DateTime)dict["UpdatedAt"]).Days > 30)
+            if ((DateTime.Now - (DateTime)(Newtonsoft.Json.Linq.JValue)dict["UpdatedAt"]).Days > 30)
             {
                 return JobNumberStatus.Stale;
             }
 
             // Exact string comparison, so the same folder written with different case or a
             // trailing slash counts as moved.
-            if (currentFolder != (string)dict["WorkbookPath"])
+            if (currentFolder != (string)(Newtonsoft.Json.Linq.JValue)dict["WorkbookPath"])
             {
                 return JobNumberStatus.DifferentFolder;
             }

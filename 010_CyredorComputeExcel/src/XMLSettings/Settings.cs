@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyredor.Compute.DesktopUtils;
-using Cyredor.Compute.DesktopUtils.Models;
-using Cyredor.Compute.DesktopUtils.Logging;
+using static Cyredor.Compute.DesktopUtils.Logging;
 using System.Xml.Serialization;
 
 namespace Cyredor.Compute.Excel.XMLSettings
