@@ -165,7 +165,7 @@ namespace ExcelDna.Integration
         public static bool IsRegistered(string name) => ExcelIntegration.Functions.ContainsKey(name);
 
         /// <summary>
-        /// Calculates =name(arguments) in the caller cell. An argument that is a Range is a cell
+        /// Calculates =name(arguments) in the caller cell, as Excel does. An argument that is a Range is a cell
         /// reference: the function gets an ExcelReference where its argument allows references,
         /// else the cell's value. Missing arguments are ExcelMissing. The result is written to the
         /// cell, then queued macros run; a failing macro is reported, as Excel-DNA logs it.
@@ -182,13 +182,15 @@ namespace ExcelDna.Integration
                         : arguments[i];
                 // typed parameters get Excel-DNA's conversions: missing is the default, "" for text
                 if (p.ParameterType == typeof(object)) return value;
+                if (p.ParameterType == typeof(object[])) return value is object[,] block ? block.Cast<object>().ToArray() : value as object[] ?? new[] { value };
                 if (value is ExcelMissing or ExcelEmpty) return p.HasDefaultValue ? p.DefaultValue : p.ParameterType == typeof(string) ? "" : Activator.CreateInstance(p.ParameterType);
                 return Convert.ChangeType(value, p.ParameterType, System.Globalization.CultureInfo.InvariantCulture);
             }).ToArray();
             Caller = caller;
             object result;
+            // as Excel-DNA does, an exception the function lets out shows as #VALUE!
             try { result = function.DynamicInvoke(args); }
-            catch (TargetInvocationException e) { throw e.InnerException!; }
+            catch (TargetInvocationException) { result = ExcelError.ExcelErrorValue; }
             finally { Caller = null; }
             caller.Value = result is object[,] block ? block[0, 0] : result;
             while (Macros.TryDequeue(out var macro))
