@@ -1,5 +1,4 @@
 using Dynamo.Graph.Nodes;
-using DynamoUtilities;
 using System.Collections.Generic;
 
 namespace Cyredor.Compute.Dyn

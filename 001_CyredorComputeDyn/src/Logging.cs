@@ -22,7 +22,7 @@ namespace Cyredor.Compute.Dyn
                 // set before initialisation.
                 SentrySdk.ConfigureScope(scope =>
                 {
-                    scope.User = new User()
+                    scope.User = new SentryUser()
                     {
                         Username = Environment.UserName,
                     };

@@ -22,7 +22,7 @@ namespace Cyredor.Compute.DynFunctions
         public static bool Create(string directory, string filename, string HTML, string author, bool overwrite)
         {
             // Only the author comes from the caller; the other header fields are sent blank and
-            // the locale is fixed to GB.
+            // the locale is fixed to en.
             Cyredor.Compute.Connect.PDF.HeaderDetails headerDetails = new Cyredor.Compute.Connect.PDF.HeaderDetails
             {
                 Author = author,

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Windows;
-using Cyredor.Compute.Connect.Models;
 using Cyredor.Compute.Connect;
 using Cyredor.Compute.DesktopUtils;
 using Cyredor.Compute.DesktopUtils.Services;
@@ -58,10 +57,10 @@ namespace Cyredor.Compute.Dyn.Nodes
                 {
                     // The selector is shown only while no calculation is chosen. A node loaded
                     // from a file already has selectedCalc set by DeserializeCore.
-                    var methodSelector = new MethodSelectorMain("Dynamo", Assembly.GetExecutingAssembly().GetName().Version, new DrameZoLibraryService());
+                    var methodSelector = new MethodSelectorMain("Dynamo", Assembly.GetExecutingAssembly().GetName().Version, new DrameZoLibraryService(), string.Empty);
                     // This keeps it on top of Dynamo in Windows
                     methodSelector.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    methodSelector.Owner = Globals.DynamoWindow;
+                    methodSelector.Owner = (Window)Globals.DynamoWindow;
                     var result = methodSelector.ShowDialog();
                     if (result == true)
                     {
