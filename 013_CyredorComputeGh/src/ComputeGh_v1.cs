@@ -27,7 +27,7 @@ namespace Cyredor.Compute.Gh
 	[Obsolete]
 	public class ComputeGh_v1 : GH_TaskCapableComponent<List<object>>, IGH_VariableParameterComponent
 	{
-		private Calc selectedCalc;
+		protected Calc selectedCalc;
 		bool _hasData = false;
 
 		HashSet<string> _errors;
@@ -597,10 +597,10 @@ namespace Cyredor.Compute.Gh
 			// Authentication must happen before the connection is used. The job number comes from
 			// user settings for each run.
 			AcquireToken.WithEnvVarClientSecretFallbackIntegrated("COMPUTE_CLIENTID", "COMPUTE_CLIENTSECRET");
-			Client.Connection.JobNumber = UserSettings.Get("jobNumber");
-			Client.Connection.ClientName = "grasshopper";
+			DesktopUtils.Client.Connection.JobNumber = UserSettings.Get("jobNumber");
+			DesktopUtils.Client.Connection.ClientName = "grasshopper";
 			
-			return (await Call.ExecuteCalculationAsync(Client.Connection, callData, null)).Select(x => (object)x.Result).ToList();
+			return (await Call.ExecuteCalculationAsync(DesktopUtils.Client.Connection, callData, null)).Select(x => (object)x.Result).ToList();
 		}
 
 		public Dictionary<string, List<Object>> GetFlattenedData()

@@ -1,5 +1,5 @@
 using System;
-using Cyredor.Compute.Connect.PDF;
+using static Cyredor.Compute.Connect.PDF;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyredor.Compute.Connect.PDF;
+using static Cyredor.Compute.Connect.PDF;
 using Cyredor.Compute.Gh.Properties;
 using Grasshopper.Kernel;
 

@@ -1,7 +1,5 @@
 using Cyredor.Compute.DotNetSdk;
-using Cyredor.Compute.DotNetSdk.API;
 using Cyredor.Compute.DotNetSdk.FileIO;
-using Cyredor.Compute.DotNetSdk.Solvers;
 using Grasshopper;
 using System;
 using System.Threading.Tasks;

@@ -37,6 +37,11 @@ namespace Cyredor.Compute.Gh.CustomParams
         /// <summary>
         /// Copies the fields. The Uri instance is shared, which works because Uri is immutable.
         /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
+        private FileResult()
+        {
+        }
+
         public FileResult(FileResult fileResult)
         {
             this.FileName = fileResult.FileName;
