@@ -9,15 +9,10 @@ namespace Cyredor.Compute.Connect.Tests;
 /// <summary>Points LocalApplicationData at a folder of the tests' own before Connect loads.</summary>
 public static class TestEnv
 {
-    public static string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-connect-tests-" + Environment.ProcessId);
+    public static string DataHome = Cyredor.Compute.Tests.StandIn.UseDataHome("connect");
 
     [ModuleInitializer]
-    public static void Init()
-    {
-        Directory.CreateDirectory(Path.Combine(DataHome, "Cyredor", "Compute"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        Cyredor.Compute.Tests.StandIn.Init(Path.Combine(DataHome, "Cyredor", "Compute"));
-    }
+    public static void Init() => Directory.CreateDirectory(DataHome);
 }
 
 /// <summary>A loopback HTTP listener that records each request and answers with the given function.</summary>

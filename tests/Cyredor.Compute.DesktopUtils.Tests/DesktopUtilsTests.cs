@@ -14,16 +14,11 @@ namespace Cyredor.Compute.DesktopUtils.Tests;
 
 public class DesktopUtilsTests
 {
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-desktoputils-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("desktoputils");
     private static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
 
     [ModuleInitializer]
-    public static void Init()
-    {
-        Directory.CreateDirectory(Settings);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Settings);
-    }
+    public static void Init() => Directory.CreateDirectory(DataHome);
 
     [Fact]
     public void ServicesAreReadAndWrittenAndAMissingOrNullFileGivesNone()

@@ -19,16 +19,14 @@ namespace Cyredor.Compute.Dyn.Tests;
 /// <summary>The nodes in a graph run by the Dynamo stand-in, as the example joins them.</summary>
 public class DynTests
 {
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-dyn-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("dyn");
     private static readonly ReadyParams Ready = new(new HomeWorkspaceModel());
     private static HomeWorkspaceModel Workspace;
 
     [ModuleInitializer]
     public static void Init()
     {
-        Directory.CreateDirectory(Path.Combine(DataHome, "Cyredor", "Compute"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Path.Combine(DataHome, "Cyredor", "Compute"));
+        Directory.CreateDirectory(DataHome);
         var extension = ExtensionLoader.Load<IExtension>(Path.Combine(AppContext.BaseDirectory, "extra", "Cyredor.Compute.Dyn_ExtensionDefinition.xml"));
         extension.Ready(Ready);
     }

@@ -16,7 +16,7 @@ public class ExcelTests
 {
     private const string Moment = "Cyredor.Compute.SampleLibrary.Beam.Moment_moment";
     private const string Utilisation = "Cyredor.Compute.SampleLibrary.Beam.Utilisation_utilisation";
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-excel-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("excel");
     private static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
     private static readonly string Folder = Path.Combine(DataHome, "book");
     private static Worksheet _sheet;
@@ -24,10 +24,7 @@ public class ExcelTests
     [ModuleInitializer]
     public static void Init()
     {
-        Directory.CreateDirectory(Settings);
         Directory.CreateDirectory(Folder);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Settings);
     }
 
     private static Worksheet Sheet()

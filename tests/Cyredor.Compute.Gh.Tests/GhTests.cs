@@ -16,15 +16,10 @@ namespace Cyredor.Compute.Gh.Tests;
 /// <summary>The components solved by the Grasshopper stand-in, as the example joins them.</summary>
 public class GhTests
 {
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-gh-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("gh");
 
     [ModuleInitializer]
-    public static void Init()
-    {
-        Directory.CreateDirectory(Path.Combine(DataHome, "Cyredor", "Compute"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Path.Combine(DataHome, "Cyredor", "Compute"));
-    }
+    public static void Init() => Directory.CreateDirectory(DataHome);
 
     private static async Task<Calc> CalcNamed(string name, bool oldest = false)
     {

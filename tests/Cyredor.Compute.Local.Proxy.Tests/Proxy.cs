@@ -17,7 +17,7 @@ namespace Cyredor.Compute.Local.Proxy.Tests;
 /// </summary>
 public static class Proxy
 {
-    public static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-proxy-tests-" + Environment.ProcessId);
+    public static readonly string DataHome = StandIn.UseDataHome("proxy");
     public static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
     public static readonly string WorkFolder = Path.Combine(DataHome, "work");
     public static string Address = "";
@@ -26,10 +26,7 @@ public static class Proxy
     [ModuleInitializer]
     public static void Init()
     {
-        Directory.CreateDirectory(Settings);
         Directory.CreateDirectory(WorkFolder);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Settings);
     }
 
     public static ComputeLocalContext Db() =>

@@ -7,16 +7,11 @@ namespace Cyredor.Compute.Startup.Tests;
 
 public class StartupTests
 {
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-startup-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("startup");
     private static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
 
     [ModuleInitializer]
-    public static void Init()
-    {
-        Directory.CreateDirectory(Settings);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Settings);
-    }
+    public static void Init() => Directory.CreateDirectory(DataHome);
 
     [Fact]
     public void MainRefreshesTheEnabledServicesOnly()

@@ -7,7 +7,7 @@ namespace DefaultLibInstall.Tests;
 
 public class InstallTests
 {
-    private static readonly string DataHome = Path.Combine(Path.GetTempPath(), "cyredor-defaultlibinstall-tests-" + Environment.ProcessId);
+    private static readonly string DataHome = StandIn.UseDataHome("defaultlibinstall");
     private static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
 
     [ModuleInitializer]
@@ -15,8 +15,6 @@ public class InstallTests
     {
         // the proxy's install folder, empty: no proxy to warm up
         Directory.CreateDirectory(Path.Combine(Settings, "Local", "Proxy"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        StandIn.Init(Settings);
     }
 
     [Fact]

@@ -18,6 +18,18 @@ public static class StandIn
     private static string _settings = "";
     private static Process? _process;
 
+    /// <summary>
+    /// Points LocalApplicationData at a folder of the test process's own and calls Init there;
+    /// gives the folder. Call before Connect's Config is first used.
+    /// </summary>
+    public static string UseDataHome(string name)
+    {
+        var dataHome = Path.Combine(Path.GetTempPath(), $"cyredor-{name}-tests-{Environment.ProcessId}");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        Init(Path.Combine(dataHome, "Cyredor", "Compute"));
+        return dataHome;
+    }
+
     /// <summary>Call before Connect's Config is first used.</summary>
     public static void Init(string settingsFolder)
     {
