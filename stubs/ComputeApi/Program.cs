@@ -100,6 +100,7 @@ api.MapGet("/users", (ComputeContext db) => Json(db.Users.ToList()));
 api.MapGet("/users/{email}", (ComputeContext db, string email) => Json(db.Users.FirstOrDefault(u => u.Username == email)));
 
 IQueryable<LibraryVersion> Newest(IQueryable<LibraryVersion> q) => q.OrderByDescending(v => v.Major).ThenByDescending(v => v.Minor).ThenByDescending(v => v.Patch);
+IQueryable<Calc> NewestCalcs(IQueryable<Calc> q) => q.OrderByDescending(c => c.LibraryVersion.Major).ThenByDescending(c => c.LibraryVersion.Minor).ThenByDescending(c => c.LibraryVersion.Patch);
 // A library version asked for without fields comes whole: with its library, calcs and their io.
 IQueryable<LibraryVersion> Versions(ComputeContext db, string? fields)
 {
@@ -175,9 +176,8 @@ api.MapGet("/calcs", (ComputeContext db, int libraryVersionId, int limit, string
 });
 api.MapGet("/calcs/bypersistentcalcid", (ComputeContext db, string persistentCalcId, bool latest, string? fields, int? major, int? minor, int? patch, int? limit) =>
 {
-    var q = Calcs(db, fields).Where(c => c.PersistentCalcID == persistentCalcId
-        && (major == null || c.Major == major) && (minor == null || c.Minor == minor) && (patch == null || c.Patch == patch))
-        .OrderByDescending(c => c.LibraryVersion.Major).ThenByDescending(c => c.LibraryVersion.Minor).ThenByDescending(c => c.LibraryVersion.Patch);
+    var q = NewestCalcs(Calcs(db, fields).Where(c => c.PersistentCalcID == persistentCalcId
+        && (major == null || c.Major == major) && (minor == null || c.Minor == minor) && (patch == null || c.Patch == patch)));
     return Json((latest ? q.Take(1) : limit > 0 ? q.Take(limit.Value) : q).ToList());
 });
 api.MapGet("/calcs/byapi", (ComputeContext db, string api, int limit) =>
@@ -186,8 +186,7 @@ api.MapGet("/calcs/{id:int}/versions", (ComputeContext db, int id, int limit, bo
 {
     var calc = db.Calcs.Find(id);
     if (calc == null) return Results.NotFound();
-    var q = db.Calcs.Where(c => c.PersistentCalcID == calc.PersistentCalcID && (prerelease || !c.LibraryVersion.IsPrerelease))
-        .OrderByDescending(c => c.LibraryVersion.Major).ThenByDescending(c => c.LibraryVersion.Minor).ThenByDescending(c => c.LibraryVersion.Patch);
+    var q = NewestCalcs(db.Calcs.Where(c => c.PersistentCalcID == calc.PersistentCalcID && (prerelease || !c.LibraryVersion.IsPrerelease)));
     return Json((limit > 0 ? q.Take(limit) : q).ToList());
 });
 api.MapPost("/calcs/rawusage", async (ComputeContext db, HttpRequest request) =>
@@ -233,8 +232,7 @@ async Task<IResult> RunCalc(ComputeContext db, HttpRequest request, Calc? calc, 
 api.MapPost("/calcrecords", (ComputeContext db, HttpRequest request, int calcId, string? jobNumber, bool isBatch, string? client, string? resultType) =>
     RunCalc(db, request, db.Calcs.Find(calcId), jobNumber, isBatch, client, resultType));
 api.MapPost("/calcrecords/bypersistentcalcid", (ComputeContext db, HttpRequest request, string persistentcalcid, int major, int minor, int patch, string? jobNumber, bool isBatch, string? client, string? resultType) =>
-    RunCalc(db, request, db.Calcs.Where(c => c.PersistentCalcID == persistentcalcid && (major < 0 || c.Major == major) && (minor < 0 || c.Minor == minor) && (patch < 0 || c.Patch == patch))
-        .OrderByDescending(c => c.LibraryVersion.Major).ThenByDescending(c => c.LibraryVersion.Minor).ThenByDescending(c => c.LibraryVersion.Patch).FirstOrDefault(),
+    RunCalc(db, request, NewestCalcs(db.Calcs.Where(c => c.PersistentCalcID == persistentcalcid && (major < 0 || c.Major == major) && (minor < 0 || c.Minor == minor) && (patch < 0 || c.Patch == patch))).FirstOrDefault(),
         jobNumber, isBatch, client, resultType));
 
 // The job directory search (003's ADS.GetJobs) over the job codes in jobs.json.

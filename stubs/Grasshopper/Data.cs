@@ -23,7 +23,11 @@ namespace Grasshopper.Kernel.Data
         }
     }
 
-    public interface IGH_DataTree { }
+    public interface IGH_DataTree
+    {
+        IEnumerable<GH_Path> Paths { get; }
+        IList get_Branch(GH_Path path);
+    }
 
     /// <summary>A tree of lists by path.</summary>
     public class DataTree<T> : IGH_DataTree
@@ -33,6 +37,7 @@ namespace Grasshopper.Kernel.Data
         public List<T> EnsurePath(GH_Path path) => _branches.TryGetValue(path, out var branch) ? branch : _branches[path] = new List<T>();
         public IEnumerable<GH_Path> Paths => _branches.Keys;
         public List<T> Branch(GH_Path path) => _branches[path];
+        IList IGH_DataTree.get_Branch(GH_Path path) => Branch(path);
     }
 
     public interface IGH_Structure

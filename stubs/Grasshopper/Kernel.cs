@@ -110,8 +110,14 @@ namespace Grasshopper.Kernel
         void ClearData();
     }
 
+    /// <summary>A parameter whose data can come from its sources.</summary>
+    internal interface IGH_SourcedParam
+    {
+        void CollectData();
+    }
+
     /// <summary>A parameter holding goo of type T.</summary>
-    public abstract class GH_Param<T> : GH_DocumentObject, IGH_Param where T : class, IGH_Goo
+    public abstract class GH_Param<T> : GH_DocumentObject, IGH_Param, IGH_SourcedParam where T : class, IGH_Goo
     {
         private readonly GH_Structure<T> _data = new();
 
@@ -135,7 +141,7 @@ namespace Grasshopper.Kernel
         public void ClearData() => _data.Clear();
 
         /// <summary>Collects the data of the parameter's sources, as a solution begins.</summary>
-        internal void CollectData()
+        public void CollectData()
         {
             if (Sources.Count == 0) return;
             ClearData();
@@ -222,7 +228,7 @@ namespace Grasshopper.Kernel
         /// </summary>
         public void ComputeData()
         {
-            foreach (var input in Params.Input.OfType<dynamic>()) input.CollectData();
+            foreach (var input in Params.Input.OfType<IGH_SourcedParam>()) input.CollectData();
             foreach (var output in Params.Output) output.ClearData();
             ClearRuntimeMessages();
             Solve();
@@ -327,8 +333,7 @@ namespace Grasshopper.Kernel
 
         public bool SetDataTree(int index, IGH_DataTree tree)
         {
-            dynamic dataTree = tree;
-            foreach (GH_Path path in dataTree.Paths) component.Params.Output[index].AddVolatileDataList(path, (IEnumerable)dataTree.Branch(path));
+            foreach (var path in tree.Paths) component.Params.Output[index].AddVolatileDataList(path, tree.get_Branch(path));
             return true;
         }
     }
