@@ -1,21 +1,14 @@
-using Newtonsoft.Json;
+using Cyredor.Compute.Connect;
 
 namespace Cyredor.Compute.DesktopUtils;
 
 /// <summary>
-/// Per-user settings, a JSON object of strings in LocalApplicationData/Cyredor/Compute/userSettings.json.
+/// Per-user settings: environment variables, read as Connect reads its own.
 /// </summary>
 public static class UserSettings
 {
-    public static string SettingsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyredor", "Compute", "userSettings.json");
-
     /// <summary>
-    /// The value of the key, or an empty string when the file or the key is missing.
+    /// The value of the key, or an empty string when it is not set.
     /// </summary>
-    public static string Get(string key)
-    {
-        if (!File.Exists(SettingsPath)) return string.Empty;
-        var settings = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(SettingsPath));
-        return settings != null && settings.TryGetValue(key, out var value) && value != null ? value : string.Empty;
-    }
+    public static string Get(string key) => AcquireToken.ReadEnvironmentVariable(key) ?? string.Empty;
 }

@@ -18,6 +18,7 @@ using Cyredor.Compute.Models;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Types;
 using Newtonsoft.Json;
+using Cyredor.Compute.Gh.CustomParams;
 
 namespace Cyredor.Compute.Gh
 {
@@ -206,6 +207,14 @@ namespace Cyredor.Compute.Gh
 							}
 						}
 
+						if (r.DrameZoResultFileItems != null)
+						{
+							foreach (DrameZoResultFileItem item in r.DrameZoResultFileItems)
+							{
+								AddLayerItem(item.FileName, new GH_FileResult(new FileResult(item)), item.Description);
+							}
+						}
+
 						if (r.Errors != null)
 							_errors.UnionWith(r.Errors);
 
@@ -298,7 +307,7 @@ namespace Cyredor.Compute.Gh
 		private static bool GrasshopperCanHandle(object o)
 		{
 			var res = o.GetType();
-			if (res.IsValueType || res == typeof(string))
+			if (res.IsValueType || res == typeof(string) || o is IGH_Goo)
 				return true;
 
 			return false;

@@ -18,7 +18,7 @@ using Dynamo.Graph.Nodes.CodeBlock;
 using Dynamo.Graph.Workspaces;
 
 var workspace = new HomeWorkspaceModel();
-var packageExtension = ExtensionLoader.Load<IExtension>(Path.Combine(AppContext.BaseDirectory, "extra", "Cyredor.Compute.Dyn_ExtensionDefinition.xml"));
+var packageExtension = ExtensionLoader.Load<IExtension>(Path.Combine(AppContext.BaseDirectory, "..", "extra", "Cyredor.Compute.Dyn_ExtensionDefinition.xml"));
 packageExtension.Startup(new StartupParams());
 packageExtension.Ready(new ReadyParams(workspace));
 

@@ -59,9 +59,14 @@ namespace Grasshopper.Kernel
 
         public void CreateAttributes() => Attributes = new GH_Attributes();
 
+        /// <summary>Each message is kept once, however many iterations or passes add it.</summary>
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text)
         {
-            lock (_messages) (_messages.TryGetValue(level, out var list) ? list : _messages[level] = new List<string>()).Add(text);
+            lock (_messages)
+            {
+                var list = _messages.TryGetValue(level, out var found) ? found : _messages[level] = new List<string>();
+                if (!list.Contains(text)) list.Add(text);
+            }
         }
 
         public void ClearRuntimeMessages()
@@ -76,8 +81,14 @@ namespace Grasshopper.Kernel
 
         public virtual void AddedToDocument(GH_Document document) { }
 
-        /// <summary>Marks the object's solution out of date; with recompute, the document solves again.</summary>
-        public void ExpireSolution(bool recompute) { }
+        /// <summary>
+        /// Marks the object's solution out of date; with recompute, it solves again (the rest of
+        /// its document is not followed here).
+        /// </summary>
+        public void ExpireSolution(bool recompute)
+        {
+            if (recompute && this is GH_Component component) component.ComputeData();
+        }
 
         public virtual bool Write(GH_IWriter writer)
         {
@@ -125,7 +136,7 @@ namespace Grasshopper.Kernel
 
         public GH_ParamAccess Access { get; set; } = GH_ParamAccess.item;
         public bool Optional { get; set; }
-        public IGH_Structure VolatileData => _data;
+        public virtual IGH_Structure VolatileData => _data;
         public int VolatileDataCount => _data.DataCount;
         public IList<IGH_Param> Sources { get; } = new List<IGH_Param>();
 
@@ -319,10 +330,19 @@ namespace Grasshopper.Kernel
             return false;
         }
 
+        /// <summary>A value that the output's type can't take fails its conversion, as a runtime error.</summary>
         public bool SetData(int index, object data)
         {
-            component.Params.Output[index].AddVolatileDataList(new GH_Path(Iteration), new[] { data });
-            return true;
+            try
+            {
+                component.Params.Output[index].AddVolatileDataList(new GH_Path(Iteration), new[] { data });
+                return true;
+            }
+            catch (InvalidCastException)
+            {
+                component.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Data conversion failed from {data?.GetType().Name} to {component.Params.Output[index].Name}");
+                return false;
+            }
         }
 
         public bool SetDataList(int index, IEnumerable data)
@@ -454,6 +474,17 @@ namespace Grasshopper.Kernel.Special
         public override Guid ComponentGuid => new("00027467-0d24-4fa7-b178-8dc0ac5f42ec");
         public GH_ValueListMode ListMode { get; set; }
         public List<GH_ValueListItem> ListItems { get; } = new();
+
+        /// <summary>The first item is selected; its expression, text in quotes, gives that text.</summary>
+        public override IGH_Structure VolatileData
+        {
+            get
+            {
+                var data = new GH_Structure<IGH_Goo>();
+                if (ListItems.Count > 0) data.EnsurePath(new GH_Path(0)).Add(new GH_String(ListItems[0].Expression.Trim('"')));
+                return data;
+            }
+        }
     }
 }
 

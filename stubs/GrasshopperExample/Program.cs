@@ -1,16 +1,17 @@
 // Example of Grasshopper's part, on the Grasshopper stand-in (stubs/Grasshopper): opens a saved
 // Compute component as Grasshopper opens a file (its calc restored from "calc", its inputs from the
-// file), gives its inputs data and solves it (pre-solve and solve passes), and solves the Job, PDF
-// and Download file components likewise; prints the outputs and messages.
+// file, with the drop-downs placing it made), gives its inputs data and solves it (pre-solve and
+// solve passes), and solves the Job, PDF and Download file components likewise; prints the outputs
+// and messages.
 //   GrasshopperExample compute "<calc name>" <Report? true|false> <input>=<v1>,<v2>... ...
-//   GrasshopperExample upgrade "<calc name>"          (a component saved with the calc's oldest version)
+//   GrasshopperExample upgrade "<calc name>" <input>=<v1>,<v2>... ...   (saved with the calc's oldest version)
 //   GrasshopperExample job <job number> [<locale>]
 //   GrasshopperExample pdf <folder> <file name> <html> <job number>   (Windows only: see the README)
-//   GrasshopperExample download <text file> <download path>
+//   GrasshopperExample download <text file> <download path> [<Download true|false>]
 using System.Globalization;
+using System.Reflection;
 using Cyredor.Compute.Connect;
 using Cyredor.Compute.Gh;
-using Cyredor.Compute.Gh.CustomParams;
 using Cyredor.Compute.Models;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
@@ -38,7 +39,18 @@ ComputeGh_v2 Open(Calc calc)
     placed.Write(file);
     var opened = new ComputeGh_v2();
     opened.Read(file);
+    // the drop-downs wired to inputs with a list of values, made where placing it (its dialog is WPF)
+    // goes on after SetInputs
+    typeof(ComputeGh_v2).BaseType!.GetMethod("SetOptions", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(opened, new object[] { new GH_Document() });
     return opened;
+}
+
+// Report? and each named input get their lists; an input wired to a drop-down takes its value.
+void Give(ComputeGh_v2 component, bool report, IEnumerable<string> pairs)
+{
+    var values = pairs.Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a[1].Split(',').Select(Value).ToList());
+    foreach (var input in component.Params.Input)
+        input.AddVolatileDataList(new GH_Path(0), input.NickName == "Report?" ? new[] { report } : values.GetValueOrDefault(input.NickName) ?? new List<object>());
 }
 
 object Value(string text) =>
@@ -58,16 +70,20 @@ switch (args[0])
     case "compute":
     {
         var component = Open(await CalcNamed(args[1]));
-        var values = args.Skip(3).Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a[1].Split(',').Select(Value).ToList());
-        foreach (var input in component.Params.Input)
-            input.AddVolatileDataList(new GH_Path(0), input.NickName == "Report?" ? new[] { bool.Parse(args[2]) } : values.GetValueOrDefault(input.NickName) ?? new List<object>());
+        Give(component, bool.Parse(args[2]), args.Skip(3));
         component.ComputeData();
         Print(component);
         break;
     }
     case "upgrade":
-        Console.WriteLine(await Open(await CalcNamed(args[1], oldest: true)).TryUpgrade());
+    {
+        // the upgrade solves the component again, with the newest version
+        var component = Open(await CalcNamed(args[1], oldest: true));
+        Give(component, false, args.Skip(2));
+        Console.WriteLine(await component.TryUpgrade());
+        Print(component);
         break;
+    }
     case "job":
     {
         var job = new JobDetails();
@@ -84,13 +100,15 @@ switch (args[0])
         break;
     case "download":
     {
-        // the file output of a calc run, as the Download file component receives it
-        var run = await Call.ExecuteCalculationAsync(connection, await CalcNamed("Upper case file"), false, new Dictionary<string, object> { ["file"] = Path.GetFullPath(args[1]) });
-        var fileItem = (await run.ParseOutputAsync())!.DrameZoResultFileItems[0];
+        // a Compute component on the file calc, its file output wired into the Download file component
+        var component = Open(await CalcNamed("Upper case file"));
+        Give(component, false, new[] { "file=" + Path.GetFullPath(args[1]) });
+        component.ComputeData();
+        Print(component);
         var download = new DownloadFileComponent();
-        download.Params.Input[0].AddVolatileDataList(new GH_Path(0), new[] { new GH_FileResult(new FileResult(fileItem)) });
+        download.Params.Input[0].AddSource(component.Params.Output.Single(o => o.NickName == "upper.txt"));
         download.Params.Input[1].AddVolatileDataList(new GH_Path(0), new[] { args[2] });
-        download.Params.Input[2].AddVolatileDataList(new GH_Path(0), new[] { true });
+        download.Params.Input[2].AddVolatileDataList(new GH_Path(0), new[] { args.Length < 4 || bool.Parse(args[3]) });
         download.ComputeData();
         Print(download);
         break;

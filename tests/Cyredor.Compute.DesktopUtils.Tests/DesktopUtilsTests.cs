@@ -98,14 +98,4 @@ public class DesktopUtilsTests
         Assert.Equal(Connect.PDF.Locale.de, PDF.StringToLocale(" DE "));
         Assert.Equal(Connect.PDF.Locale.en, PDF.StringToLocale("fr"));
     }
-
-    [Fact]
-    public void UserSettingsAreReadByKey()
-    {
-        File.Delete(UserSettings.SettingsPath);
-        Assert.Equal("", UserSettings.Get("jobNumber"));
-        File.WriteAllText(UserSettings.SettingsPath, "{\"jobNumber\": \"12345600\"}");
-        Assert.Equal("12345600", UserSettings.Get("jobNumber"));
-        Assert.Equal("", UserSettings.Get("other"));
-    }
 }

@@ -27,7 +27,7 @@ public class DynTests
     public static void Init()
     {
         Directory.CreateDirectory(DataHome);
-        var extension = ExtensionLoader.Load<IExtension>(Path.Combine(AppContext.BaseDirectory, "extra", "Cyredor.Compute.Dyn_ExtensionDefinition.xml"));
+        var extension = ExtensionLoader.Load<IExtension>(Path.Combine(AppContext.BaseDirectory, "..", "extra", "Cyredor.Compute.Dyn_ExtensionDefinition.xml"));
         extension.Ready(Ready);
     }
 

@@ -4,6 +4,7 @@ using Cyredor.Compute.Gh.CustomParams;
 using Cyredor.Compute.Models;
 using Cyredor.Compute.Tests;
 using GH_IO.Serialization;
+using Microsoft.EntityFrameworkCore;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Newtonsoft.Json;
@@ -104,6 +105,18 @@ public class GhTests
     }
 
     [Fact]
+    public async Task TheUsersJobNumberReachesTheCalcRecord()
+    {
+        Environment.SetEnvironmentVariable("jobNumber", "12345600");
+        var component = Open(await CalcNamed("Utilisation check"));
+        Give(component.Params.Input[0], (new GH_Path(0), new object[] { 1.0 }));
+        Give(component.Params.Input[1], (new GH_Path(0), new object[] { 2.0 }));
+        component.ComputeData();
+        using var db = new ComputeContext(new DbContextOptionsBuilder<ComputeContext>().UseSqlite($"Data Source={Path.Combine(StandIn.Data, "compute.db")}").Options);
+        Assert.Equal("12345600", db.CalcRecords.OrderBy(r => r.CalcRecordId).Last().JobNumber);
+    }
+
+    [Fact]
     public void JobGivesHeaderDetailsWithASupportedLocale()
     {
         Utils.JobNumber = "";
@@ -126,16 +139,19 @@ public class GhTests
     }
 
     [Fact]
-    public async Task DownloadWritesACalcsFileOutput()
+    public async Task DownloadWritesTheComputeComponentsFileOutput()
     {
         var input = Path.Combine(DataHome, "in.txt");
         File.WriteAllText(input, "abc");
-        var run = await Call.ExecuteCalculationAsync(new Connection(), await CalcNamed("Upper case file"), false, new Dictionary<string, object> { ["file"] = input });
-        var result = new GH_FileResult(new FileResult((await run.ParseOutputAsync())!.DrameZoResultFileItems[0]));
+        var component = Open(await CalcNamed("Upper case file"));
+        Give(component.Params.Input[0], (new GH_Path(0), new object[] { input }));
+        component.ComputeData();
+        var output = component.Params.Output.Single(p => p.NickName == "upper.txt");
+        var result = (GH_FileResult)output.VolatileData.AllData(true).Single();
 
         var download = new DownloadFileComponent();
         var target = Path.Combine(DataHome, "out.txt");
-        Give(download.Params.Input[0], (new GH_Path(0), new object[] { result }));
+        download.Params.Input[0].AddSource(output);
         Give(download.Params.Input[1], (new GH_Path(0), new object[] { target }));
         Give(download.Params.Input[2], (new GH_Path(0), new object[] { true }));
         download.ComputeData();

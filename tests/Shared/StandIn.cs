@@ -15,6 +15,8 @@ public static class StandIn
     public const string CertFolder = "/tmp/cyredor-compute-cert";
     public static readonly int Port = FreePort();
     public static readonly string Address = $"https://localhost:{Port}/";
+    /// <summary>The stand-in's data folder: its database is compute.db there.</summary>
+    public static readonly string Data = Path.Combine(Path.GetTempPath(), "cyredor-computeapi-" + Port);
     private static string _settings = "";
     private static Process? _process;
 
@@ -45,9 +47,9 @@ public static class StandIn
         File.WriteAllText(Path.Combine(_settings, "server.txt"), Address + "api/");
         File.WriteAllText(Path.Combine(_settings, "pdfService.txt"), Address + "pdf");
         if (_process != null) return;
-        var dll = Path.Combine(Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", Path.Combine("stubs", "ComputeApi")).Replace("net10.0-windows", "net10.0"), "ComputeApi.dll");
-        var data = Path.Combine(Path.GetTempPath(), "cyredor-computeapi-" + Port);
-        var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --port {Port} --data \"{data}\" --cert {CertFolder}") { RedirectStandardOutput = true };
+        var output = Regex.Match(AppContext.BaseDirectory, @"^(.*)[/\\]tests[/\\][^/\\]+[/\\]bin[/\\]([^/\\]+)");
+        var dll = Path.Combine(output.Groups[1].Value, "stubs", "ComputeApi", "bin", output.Groups[2].Value, "net10.0", "ComputeApi.dll");
+        var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --port {Port} --data \"{Data}\" --cert {CertFolder}") { RedirectStandardOutput = true };
         info.Environment["COMPUTE_CLIENTID"] = "test-client";
         info.Environment["COMPUTE_CLIENTSECRET"] = "test-secret";
         Directory.CreateDirectory(CertFolder);
