@@ -53,7 +53,12 @@ namespace Cyredor.Compute.Excel
       #region callbacks
       public void OpenDocs(IRibbonControl control)
       {
-        Process.Start("https://compute.example/docs/excel/");
+        ProcessStartInfo startInfo = new ProcessStartInfo
+        {
+          FileName = "https://compute.example/docs/excel/",
+          UseShellExecute = true
+        };
+        Process.Start(startInfo);
       }
       public void ComputeSettings(IRibbonControl control)
       {
@@ -105,7 +110,7 @@ namespace Cyredor.Compute.Excel
             // do we hit the APIs successfully?
             if (s.Enabled)
             {
-              Connect.Call.WarmupByLibraryVersion(conn, s.LibraryId);
+              Connect.Call.WarmupByLibraryVersion(conn, xlService.RefreshLibraryVersion(s, libraries.ToDictionary(l => l.LibraryId)).Result.LibraryVersionId);
             }
           }
 

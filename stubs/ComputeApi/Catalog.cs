@@ -1,11 +1,13 @@
 // Stand-in for the remote compute API's catalogue: fills 012's ComputeContext from calculation
 // libraries written with 014's attributes. Each distinct [Revision] in a library is one library
-// version, holding the calcs as they stood at that revision.
+// version, holding the calcs as they stood at that revision. A library's calc samples are data
+// beside it: <assembly name>.samples.json, samples by calc name, their inputs by name.
 using System.Globalization;
 using System.Reflection;
 using Cyredor.Compute.DotNetSdk.Attributes;
 using Cyredor.Compute.DotNetSdk.FileIO.Interfaces;
 using Cyredor.Compute.Models;
+using Newtonsoft.Json;
 
 namespace Cyredor.Compute.Stubs.ComputeApi;
 
@@ -22,6 +24,8 @@ public static class Catalog
             .Where(m => m.GetCustomAttribute<CalculationAttribute>() != null).ToList();
         foreach (var m in methods) Methods[FullName(m)] = m;
 
+        var samplesPath = Path.ChangeExtension(path, ".samples.json");
+        var samples = File.Exists(samplesPath) ? JsonConvert.DeserializeObject<Dictionary<string, List<Sample>>>(File.ReadAllText(samplesPath))! : new();
         var library = new Library { LibraryId = libraryId, Name = name, Slug = name.ToLowerInvariant(), Assembly = Path.GetFileName(path), UserId = 1 };
         db.Libraries.Add(library);
         var versions = methods.SelectMany(m => m.GetCustomAttributes<RevisionAttribute>()).Select(Version).Distinct().Order();
@@ -35,11 +39,22 @@ public static class Catalog
             foreach (var m in methods)
             {
                 var revisions = m.GetCustomAttributes<RevisionAttribute>().Where(r => Version(r) <= v).OrderBy(Version).ToList();
-                if (revisions.Count > 0) db.Calcs.Add(MakeCalc(m, revisions, libraryVersion, library.Slug));
+                if (revisions.Count == 0) continue;
+                var calc = db.Calcs.Add(MakeCalc(m, revisions, libraryVersion, library.Slug)).Entity;
+                foreach (var sample in samples.GetValueOrDefault(calc.Name) ?? new())
+                {
+                    db.CalcSamples.Add(new CalcSample
+                    {
+                        Calc = calc, Title = sample.Title, Description = sample.Description,
+                        CalcSampleInputs = sample.Inputs.Select(i => new CalcSampleInput { Name = i.Key, Value = i.Value }).ToList(),
+                    });
+                }
             }
         }
         db.SaveChanges();
     }
+
+    private record Sample(string Title, string Description, Dictionary<string, string> Inputs);
 
     public static string FullName(MethodInfo m) => $"{m.DeclaringType!.FullName}.{m.Name}";
 

@@ -143,6 +143,7 @@ public class ExcelTests
         await TemplateUtils.InsertCalculationTemplate(calc);
         Assert.Equal(new object[,] { { "material", "A (m2)", "g (kN/m)" } }, Sheet().Range["B10:D10"].Value);
         Assert.Equal("Steel,Timber,Concrete", Sheet().Range["B12"].Validation.Formula1);
+        Assert.Equal(new object[,] { { "Steel", "0.01" } }, Sheet().Range["B12:C12"].Value);
         Assert.Equal($"={Helpers.ConstructCalculationName(calc)}(B12,C12)", Sheet().Range["D12"].Value);
         Assert.Equal(true, Sheet().Range["B10"].Font.Bold);
     }

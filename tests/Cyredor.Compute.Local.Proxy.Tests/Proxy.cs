@@ -36,7 +36,20 @@ public static class Proxy
     {
         StandIn.Start();
         if (_process != null) return;
-        using (var db = Db()) db.GetService<IMigrator>().Migrate("20220913145238_init-db");
+        Launch("20220913145238_init-db");
+    }
+
+    /// <summary>Stops the proxy, moves its database to the migration given and starts it again.</summary>
+    public static void Restart(string migration)
+    {
+        _process!.Kill(true);
+        _process.WaitForExit();
+        Launch(migration);
+    }
+
+    private static void Launch(string migration)
+    {
+        using (var db = Db()) db.GetService<IMigrator>().Migrate(migration);
         var bin = Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", "011_Cyredor");
         var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "Cyredor.Compute.Local.Proxy.dll")}\" --contentRoot \"{bin}\"")
         { WorkingDirectory = WorkFolder, RedirectStandardOutput = true };

@@ -93,6 +93,22 @@ public class ProxyTests
     }
 
     [Fact]
+    public async Task AnUpgradeFromClientNameStatsRefreshesTheInputsOfInstalledCalcs()
+    {
+        var moment = await Moment(Latest());
+        await Http().PostAsync($"/download?calcId={moment.CalcId}", null);
+        Assert.True(Proxy.Eventually(() => Installed(moment.LibraryVersionId)));
+        Proxy.Restart("20231108170028_client-name-stats");
+        using (var db = Proxy.Db())
+        {
+            var label = db.Inputs.Single(i => i.CalcId == moment.CalcId && i.Name == "label");
+            Assert.Equal((true, "beam"), (label.IsOptional, label.DefaultValue));
+        }
+        var withoutLabel = await Http().PostAsync($"/api/calcrecords?calcId={moment.CalcId}", Body("{\"w\": 1, \"L\": 2}"));
+        Assert.Equal(HttpStatusCode.OK, withoutLabel.StatusCode);
+    }
+
+    [Fact]
     public async Task CalcsAreFoundAndRunByPersistentId()
     {
         var connection = Latest();

@@ -140,7 +140,7 @@ static void RunProxy(string[] args)
                         var connection = new Connection { ServerAddress = remoteServer.ServerUrl };
                         // The remote server is called once per library version and server pair.
                         // This blocks the startup callback until each group's calcs arrive.
-                        var remoteCalcsResult = Call.GetCalcsAsync(connection, libraryVersionId).Result;
+                        var remoteCalcsResult = Call.GetCalcsAsync(connection, libraryVersionId, io: true).Result;
                         foreach (var localCalc in calcGroup)
                         {
                             var remoteCalc = remoteCalcsResult.Find(c => c.CalcId == localCalc.CalcId);
@@ -153,6 +153,7 @@ static void RunProxy(string[] args)
                                 var remoteInput = remoteCalc.Inputs.Find(i => i.InputId == localInput.InputId);
                                 if (remoteInput == null) throw new Exception("could not find remote input");
                                 localInput.DefaultValue = remoteInput.DefaultValue;
+                                localInput.IsOptional = remoteInput.IsOptional;
                             }
                         }
                     }
