@@ -51,7 +51,7 @@ namespace Cyredor.Compute.Connect
         /// <b>Calc Runs should not use this function</b> - please use <see cref="Call.ExecuteCalculationAsync(Connection, Calc, bool, Dictionary{string, object}, Call.ResultType, bool, bool, bool, bool)"/> 
         /// or <see cref="Call.ExecuteCalculationAsync(Connection, int, bool, Dictionary{string, object}, Call.ResultType, string, int, int, int, bool, bool, bool, bool)"/>
         /// </summary>
-        public static async Task<string> GenericAsync(Connection connection, string endpoint, string body = "", CallType callType = CallType.INFERRED, string serverAddress = null, bool logToPosthog = true)
+        public static async Task<string> GenericAsync(Connection connection, string endpoint, string body = "", CallType callType = CallType.INFERRED, string serverAddress = null)
         {
             DateTime startTime = DateTime.Now;
             System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
@@ -109,7 +109,7 @@ namespace Cyredor.Compute.Connect
 
             // Timing covers the token fetch and the request. It is reported only on success,
             // because a failed request throws before this line.
-            if (logToPosthog) PostHog.SendGenericData(watch.ElapsedMilliseconds, connection, endpoint, serverAddress, startTime, endTime);
+            PostHog.SendGenericData(watch.ElapsedMilliseconds, connection, endpoint, serverAddress, startTime, endTime);
 
             return result;
         }
@@ -221,7 +221,7 @@ namespace Cyredor.Compute.Connect
         /// </code>
         /// </example>
         public static async Task<CalcRecord> ExecuteCalculationAsync(Connection connection, Calc calc, bool batch,
-            Dictionary<string, object> inputs = null, Call.ResultType resultType = Call.ResultType.Mini, bool useFanOut = false, bool parallel = false, bool uploadFiles = true, bool enriched = false, bool logToPosthog = true)
+            Dictionary<string, object> inputs = null, Call.ResultType resultType = Call.ResultType.Mini, bool useFanOut = false, bool parallel = false, bool uploadFiles = true, bool enriched = false)
         {
             if (uploadFiles)
             {
@@ -265,8 +265,7 @@ namespace Cyredor.Compute.Connect
                 useFanOut: useFanOut,
                 parallel: parallel,
                 uploadFiles: false,
-                enriched: enriched,
-                logToPosthog: logToPosthog);
+                enriched: enriched);
         }
 
         /// <summary>
@@ -473,7 +472,7 @@ namespace Cyredor.Compute.Connect
         /// </code>
         /// </example>
         public async static Task<CalcRecord> ExecuteCalculationAsync(Connection connection, int calcID = -1, bool batch = false, string? body = null, Call.ResultType resultType = Call.ResultType.Mini,
-            string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1, bool useFanOut = false, bool parallel = false, bool uploadFiles = true, bool enriched = false, bool logToPosthog = true)
+            string persistentCalcId = "", int major = -1, int minor = -1, int patch = -1, bool useFanOut = false, bool parallel = false, bool uploadFiles = true, bool enriched = false)
         {
             if (uploadFiles)
             {
@@ -522,7 +521,7 @@ namespace Cyredor.Compute.Connect
                 body = string.Empty;
             }
 
-            return JsonConvert.DeserializeObject<CalcRecord>(await GenericAsync(connection, str.ToString(), body, logToPosthog: logToPosthog))!;
+            return JsonConvert.DeserializeObject<CalcRecord>(await GenericAsync(connection, str.ToString(), body))!;
         }
 
         /// <summary>

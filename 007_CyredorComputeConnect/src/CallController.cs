@@ -289,7 +289,7 @@ namespace Cyredor.Compute.Connect
                 // The server is asked to run the batch in parallel once it holds at least
                 // ParallelSwitch requests.
                 bool executeInParallel = passengers.Count >= this.CallConfiguration.ParallelSwitch;
-                var callResult = await Call.ExecuteCalculationAsync(this.Connection, calcData ,true, newBatchInput, resultType, false, parallel: executeInParallel, logToPosthog: true);
+                var callResult = await Call.ExecuteCalculationAsync(this.Connection, calcData ,true, newBatchInput, resultType, false, parallel: executeInParallel);
                 var jsonResults = JArray.Parse((string)callResult.Output);
 
                 for (int i = 0; i < jsonResults.Count; i++)

@@ -83,7 +83,10 @@ namespace Cyredor.Compute.Connect
 
         public static HttpClient InitClient(Connection connection)
         {
-            if (connection.Mode == ConfigMode.FUNC_SERVICE) { return InitSocketClient(connection); }
+            if (connection.Mode == ConfigMode.FUNC_SERVICE)
+            {
+                return InitSocketClient(connection);
+            }
             return InitNormal();
 
 

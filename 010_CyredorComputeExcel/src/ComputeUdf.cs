@@ -100,7 +100,7 @@ namespace Cyredor.Compute.Excel
 						Lookup.idToCalcs[_calcId],
 						batch: false,
 						inputs: argsDictionary,
-						resultType, logToPosthog: true);
+						resultType);
 					result = Json.ParseResultJson(syncResult.Output);
 				}
 				else

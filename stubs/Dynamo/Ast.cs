@@ -73,7 +73,6 @@ namespace ProtoCore.AST.AssociativeAST
     {
         public AssociativeNode LeftNode { get; } = left;
         public AssociativeNode RightNode { get; } = right;
-        public Operator Optr { get; } = optr;
 
         /// <summary>Assigns the right side's value to the identifier on the left.</summary>
         internal override object Evaluate(IDictionary<string, object> values) => values[((IdentifierNode)LeftNode).Value] = RightNode.Evaluate(values);

@@ -196,20 +196,11 @@ namespace Dynamo.Models
     {
         public abstract class RecordableCommand { }
 
-        public class CreateNodeCommand(Dynamo.Graph.Nodes.NodeModel node, double x, double y, bool defaultPosition, bool transformCoordinates) : RecordableCommand
-        {
-            public Dynamo.Graph.Nodes.NodeModel Node { get; } = node;
-            public double X { get; } = x;
-            public double Y { get; } = y;
-        }
+        public class CreateNodeCommand(Dynamo.Graph.Nodes.NodeModel node, double x, double y, bool defaultPosition, bool transformCoordinates) : RecordableCommand { }
 
         public class MakeConnectionCommand(string nodeId, int portIndex, Dynamo.Graph.Nodes.PortType portType, MakeConnectionCommand.Mode mode) : RecordableCommand
         {
             public enum Mode { Begin, End }
-            public string NodeId { get; } = nodeId;
-            public int PortIndex { get; } = portIndex;
-            public Dynamo.Graph.Nodes.PortType Type { get; } = portType;
-            public Mode ConnectionMode { get; } = mode;
         }
     }
 }

@@ -31,8 +31,7 @@ namespace Dynamo.ViewModels
     {
         public string Version { get; set; } = "2.0.0";
         public ICommand DeleteCommand { get; set; }
-        public List<Dynamo.Models.DynamoModel.RecordableCommand> Commands { get; } = new();
-        public void ExecuteCommand(Dynamo.Models.DynamoModel.RecordableCommand command) => Commands.Add(command);
+        public void ExecuteCommand(Dynamo.Models.DynamoModel.RecordableCommand command) { }
     }
 
     public class NodeViewModel(DynamoViewModel dynamoViewModel, NodeModel node)

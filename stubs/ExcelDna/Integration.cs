@@ -86,9 +86,7 @@ namespace ExcelDna.Integration
         }
 
         public int RowFirst => Range.Row - 1;
-        public int RowLast => Range.Row + Range.RowCount - 2;
         public int ColumnFirst => Range.Column - 1;
-        public int ColumnLast => Range.Column + Range.ColumnCount - 2;
 
         /// <summary>The value as a function argument: ExcelEmpty for an empty cell, object[,] for a block.</summary>
         public object GetValue()
@@ -161,8 +159,6 @@ namespace ExcelDna.Integration
             ExcelIntegration.RegisterMethods(addIn.GetType().Assembly);
             addIn.AutoOpen();
         }
-
-        public static bool IsRegistered(string name) => ExcelIntegration.Functions.ContainsKey(name);
 
         /// <summary>
         /// Calculates =name(arguments) in the caller cell, as Excel does. An argument that is a Range is a cell

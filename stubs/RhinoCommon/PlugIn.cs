@@ -2,8 +2,5 @@
 // it loads the plug-in.
 namespace Rhino.PlugIns
 {
-    public abstract class PlugIn
-    {
-        public string Name => GetType().Name;
-    }
+    public abstract class PlugIn { }
 }

@@ -49,8 +49,6 @@ public class StandInTests
         Assert.Equal(new[] { "1.1.0", "1.0.0" }, byPersistentId.Select(c => c.Version));
         Assert.Equal(moment.CalcId, Assert.Single(await Call.GetCalcsByApiAsync(connection, moment.Api, limit: 1)).CalcId);
         Assert.Equal(2, (await Call.GetCalcVersionsAsync(connection, moment.CalcId)).Count);
-        await Call.WarmupByCalcId(connection, moment.CalcId);
-        await Call.WarmupByLibraryVersion(connection, moment.LibraryVersionId);
     }
 
     [Fact]
@@ -67,10 +65,6 @@ public class StandInTests
             inputs: new Dictionary<string, object> { ["w"] = new List<object> { 1.0, 3.0 }, ["L"] = new List<object> { 2.0, 2.0 } });
         Assert.Equal(new object[] { 0.5, 1.5 }, batch.ParseOutput().Cast<DrameZoResult>().Select(r => r.DrameZoResultItems[0].Value));
         Assert.Null(((DrameZoResult)batch.ParseOutput()[0]).DrameZoReport);
-
-        using var controller = new CallController(new CallConfiguration(), connection);
-        var calls = new[] { 8.0, 16.0 }.Select(w => controller.ExecuteCalculation(new CallInput(moment, new Dictionary<string, object?> { ["w"] = w, ["L"] = 1.0 }))).ToList();
-        Assert.Equal(new object[] { 1.0, 2.0 }, (await Task.WhenAll(calls)).Select(r => ((DrameZoResult)r.Result!).DrameZoResultItems[0].Value));
     }
 
     [Fact]

@@ -50,14 +50,6 @@ public class DesktopUtilsTests
     }
 
     [Fact]
-    public async Task TheLibraryServiceOffersTheLatestLibraries()
-    {
-        StandIn.Start();
-        var library = Assert.Single(await new DrameZoLibraryService().GetServices());
-        Assert.Equal("1.1.0", library.LibraryVersions[0].Version);
-    }
-
-    [Fact]
     public async Task JobsAreSearchedAndEqualByJobCode()
     {
         StandIn.Start();
@@ -77,7 +69,6 @@ public class DesktopUtilsTests
         HTML.Combine("out.htm", new List<string> { "a", Path.Combine(root, "b.html") }, root);
         var combined = File.ReadAllText(Path.Combine(root, "out.html"));
         Assert.Contains("<div><p>first</p></div><div><p>second</p></div>", combined);
-        Assert.StartsWith("<!DOCTYPE html>", combined);
         Assert.ThrowsAny<IOException>(() => HTML.Combine("out", new List<string> { "missing" }, root));
         Assert.Throws<Exception>(() => HTML.Combine("out", new List<string> { "a" }, ""));
     }

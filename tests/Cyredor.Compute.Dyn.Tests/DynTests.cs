@@ -92,7 +92,7 @@ public class DynTests
 
         var nested = await Run(await Open("Simply supported beam"), List(List(1.0), List(2.0, 3.0)), List(List(8.0), List(8.0, 8.0)), List(List("a"), List("b", "c")), true);
         Assert.Equal(new List<object> { new List<object> { 8.0 }, new List<object> { 16.0, 24.0 } }, nested["M"]);
-        Assert.Equal(3, ((List<object>)((List<object>)nested["Report"])[1]).Count + 1);
+        Assert.Equal(2, ((List<object>)((List<object>)nested["Report"])[1]).Count);
     }
 
     [Fact]

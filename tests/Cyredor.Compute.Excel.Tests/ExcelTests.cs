@@ -101,7 +101,7 @@ public class ExcelTests
     }
 
     [Fact]
-    public async Task FileHtmlAndPdfFunctionsWriteTheirFiles()
+    public void FileHtmlAndPdfFunctionsWriteTheirFiles()
     {
         var text = Path.Combine(Folder, "t.txt");
         Assert.Equal(text, Cell("J1", "DrameZo.FileSystem.WriteFile", text, "hello"));
@@ -117,7 +117,6 @@ public class ExcelTests
         Assert.Equal(pdf, Cell("J6", "DrameZo.PDF.PrintToPDF", "r.html", "r.pdf", "Jane", true));
         Assert.Equal(Path.Combine(Folder, "two.pdf"), Cell("J7", "DrameZo.PDF.Combine", Path.Combine(Folder, "two.pdf"), pdf, pdf));
         Assert.True(new FileInfo(Path.Combine(Folder, "two.pdf")).Length > new FileInfo(pdf).Length);
-        await Task.CompletedTask;
     }
 
     [Fact]

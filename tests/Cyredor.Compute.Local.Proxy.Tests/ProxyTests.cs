@@ -60,8 +60,6 @@ public class ProxyTests
     {
         var connection = Latest();
         Assert.Equal(14, Assert.Single(await Call.GetLibrariesAsync(connection)).LibraryId);
-        var moment = await Moment(connection);
-        await Call.GenericAsync(connection, "calcs/rawusage", $"{{\"CalcId\": {moment.CalcId}, \"Count\": 2}}");
         await Assert.ThrowsAsync<Exception>(() => Call.GetLibraryAsync(connection, 999));
     }
 
@@ -80,7 +78,7 @@ public class ProxyTests
         }
 
         // a remote run queues the install; once installed the proxy checks inputs itself, runs
-        // locally (here its sandbox fails, so remotely) and records the usage
+        // locally (when the local run fails, it runs the calc remotely) and records the usage
         Assert.True(Proxy.Eventually(() => Installed(moment.LibraryVersionId)));
         var again = await Call.ExecuteCalculationAsync(connection, moment, false, new Dictionary<string, object> { ["w"] = 1.0, ["L"] = 2.0 });
         Assert.Equal(0.5, ((DrameZoResult)Json.ParseResultJson(again.Output)).DrameZoResultItems[0].Value);

@@ -37,16 +37,16 @@ namespace Cyredor.Compute.Gh.CustomParams
         /// <summary>
         /// Copies the fields. The Uri instance is shared, which works because Uri is immutable.
         /// </summary>
-        [Newtonsoft.Json.JsonConstructor]
-        private FileResult()
-        {
-        }
-
         public FileResult(FileResult fileResult)
         {
             this.FileName = fileResult.FileName;
             this.FileType = fileResult.FileType;
             this.DownloadUri = fileResult.DownloadUri;
+        }
+
+        [Newtonsoft.Json.JsonConstructor]
+        private FileResult()
+        {
         }
 
         public async Task<string> DownloadAsync(string downloadPath)

@@ -1,5 +1,4 @@
-// Written by hand in the style of the CsWin32-generated files beside it (the generator is not
-// served): the Win32 foundation types that Program.cs, Extensions.cs and FunctionSandbox use.
+// The Win32 foundation types that Program.cs, Extensions.cs and FunctionSandbox use.
 using System;
 using System.Diagnostics;
 

@@ -29,10 +29,14 @@ namespace Cyredor.Compute.Local.Proxy
                 try
                 {
                     if (!PInvoke.InitializeProcThreadAttributeList(startupInfo.lpAttributeList, 1, 0, out size))
+                    {
                         throw new Exception($"Failed to initialise the attribute list. Error {Marshal.GetLastWin32Error()}");
+                    }
                     var capabilities = new SECURITY_CAPABILITIES { AppContainerSid = _pAppContainerSid };
                     if (!PInvoke.UpdateProcThreadAttribute(startupInfo.lpAttributeList, 0, PInvoke.PROC_THREAD_ATTRIBUTE_SECURITY_CAPABILITIES, &capabilities, (nuint)sizeof(SECURITY_CAPABILITIES), null, null))
+                    {
                         throw new Exception($"Failed to set the app container. Error {Marshal.GetLastWin32Error()}");
+                    }
 
                     var commandLine = $"\"{ExecutablePath}\" {_args}\0";
                     var processInformation = new PROCESS_INFORMATION();
@@ -41,7 +45,9 @@ namespace Cyredor.Compute.Local.Proxy
                     fixed (char* directory = _workingDirectory)
                     {
                         if (!PInvoke.CreateProcess(application, command, null, null, false, PROCESS_CREATION_FLAGS.EXTENDED_STARTUPINFO_PRESENT, null, directory, (STARTUPINFOW*)&startupInfo, &processInformation))
+                        {
                             throw new Exception($"Failed to start '{ExecutablePath}' in the app container. Error {Marshal.GetLastWin32Error()}");
+                        }
                     }
                     ProcessId = processInformation.dwProcessId;
                     PInvoke.CloseHandle(processInformation.hThread);
@@ -65,7 +71,9 @@ namespace Cyredor.Compute.Local.Proxy
                 ACL* oldAcl;
                 var error = PInvoke.GetNamedSecurityInfo(objectName, objectType, OBJECT_SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, null, null, &oldAcl, null, out PSECURITY_DESCRIPTOR descriptor);
                 if (error != WIN32_ERROR.ERROR_SUCCESS)
+                {
                     throw new Exception($"Failed to read the security of '{objectName}'. Error {(uint)error}");
+                }
                 ACL* newAcl = null;
                 try
                 {
@@ -77,16 +85,22 @@ namespace Cyredor.Compute.Local.Proxy
                         Trustee = new TRUSTEE_W { TrusteeForm = TRUSTEE_FORM.TRUSTEE_IS_SID, TrusteeType = TRUSTEE_TYPE.TRUSTEE_IS_WELL_KNOWN_GROUP, ptstrName = (char*)_pAppContainerSid.Value },
                     };
                     var result = PInvoke.SetEntriesInAcl(1, &access, oldAcl, &newAcl);
-                    if (result != 0) throw new Exception($"Failed to add the access entry for '{objectName}'. Error {result}");
+                    if (result != 0)
+                    {
+                        throw new Exception($"Failed to add the access entry for '{objectName}'. Error {result}");
+                    }
                     fixed (char* name = objectName)
                     {
                         result = PInvoke.SetNamedSecurityInfo(name, objectType, OBJECT_SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, default, default, newAcl, null);
                     }
-                    if (result != 0) throw new Exception($"Failed to set the security of '{objectName}'. Error {result}");
+                    if (result != 0)
+                    {
+                        throw new Exception($"Failed to set the security of '{objectName}'. Error {result}");
+                    }
                 }
                 finally
                 {
-                    // both were allocated with LocalAlloc, which FreeHGlobal frees
+                    // Both were allocated with LocalAlloc, which FreeHGlobal frees.
                     Marshal.FreeHGlobal((IntPtr)newAcl);
                     Marshal.FreeHGlobal((IntPtr)descriptor.Value);
                 }

@@ -1,5 +1,4 @@
-// Written by hand in the style of the CsWin32-generated files beside it (the generator is not
-// served): the process creation types that Program.cs and FunctionSandbox use.
+// The process creation types that Program.cs and FunctionSandbox use.
 using Windows.Win32.Foundation;
 
 namespace Windows.Win32.System.Threading

@@ -64,7 +64,13 @@ public class Input
     /// Type of the input
     /// </summary>
     public string Type { get; set; }
+    /// <summary>
+    /// Whether the calc runs without this input
+    /// </summary>
     public bool IsOptional { get; set; }
+    /// <summary>
+    /// The value used when the input is not given
+    /// </summary>
     public string DefaultValue { get; set; }
 }
 
