@@ -104,13 +104,14 @@ namespace Cyredor.Compute.Excel
           dialog.ShowDialog();
 
           // send a job to initiate an instance to run the checks
+          var libraryIdToLibrary = libraries.ToDictionary(l => l.LibraryId);
           foreach (var s in services)
           {
             s.UserVersion = s.UserVersion.Trim();
             // do we hit the APIs successfully?
             if (s.Enabled)
             {
-              Connect.Call.WarmupByLibraryVersion(conn, xlService.RefreshLibraryVersion(s, libraries.ToDictionary(l => l.LibraryId)).Result.LibraryVersionId);
+              Connect.Call.WarmupByLibraryVersion(conn, xlService.RefreshLibraryVersion(s, libraryIdToLibrary).Result.LibraryVersionId);
             }
           }
 
