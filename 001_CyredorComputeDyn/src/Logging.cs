@@ -18,22 +18,21 @@ namespace Cyredor.Compute.Dyn
 
             lock (_lock)
             {
-                // The user scope is configured before Init, so it relies on the SDK keeping scope
-                // set before initialisation.
-                SentrySdk.ConfigureScope(scope =>
-                {
-                    scope.User = new SentryUser()
-                    {
-                        Username = Environment.UserName,
-                    };
-                });
-
                 SentrySdk.Init(o =>
                 {
                     o.Dsn = dsn;
                     // Only about one in ten error events and traces is sent.
                     o.SampleRate = .1f;
                     o.TracesSampleRate = .1;
+                });
+
+                // The user scope is configured after Init, on the hub that Init made.
+                SentrySdk.ConfigureScope(scope =>
+                {
+                    scope.User = new SentryUser()
+                    {
+                        Username = Environment.UserName,
+                    };
                 });
 
                 _initialised = true;

@@ -115,8 +115,8 @@ namespace Cyredor.Compute.DesktopUtils
 
         private void FunctionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Clearing the list fires this with no added items, so AddedItems[0] assumes a real
-            // selection.
+            // Clearing the list fires this with no added items: there is no selection to set.
+            if (e.AddedItems.Count == 0) return;
             var selected = e.AddedItems[0] as FunctionInfoCard;
             msm.SetCalc(selected.CalcInfo.Calc);
         }

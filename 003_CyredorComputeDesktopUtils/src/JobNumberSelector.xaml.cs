@@ -122,8 +122,11 @@ namespace Cyredor.Compute.DesktopUtils
                         interval: 750,
                         action: async parm =>
                         {
+                            var phrase = this.SearchPhrase.Text;
+                            var jobs = await ADS.GetJobs(phrase);
+                            // a search overtaken by a newer phrase shows nothing
+                            if (phrase != this.SearchPhrase.Text) return;
                             this.JobList.Items.Clear();
-                            var jobs = await ADS.GetJobs(this.SearchPhrase.Text);
                             ShowList(jobs);
                         },
                         param: null

@@ -128,8 +128,9 @@ namespace Cyredor.Compute.DesktopUtils
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show($"Error showing libraries: {e}");
             }
 
             // change visibility
@@ -144,20 +145,29 @@ namespace Cyredor.Compute.DesktopUtils
             if (!inProgress)
             {
                 inProgress = true;
-                // retrieves methods from Connect
-                ComputeLibrary lib = (sender as Button).DataContext as ComputeLibrary;
-                Mouse.OverrideCursor = Cursors.Wait;
-                // Only the first listed version of the library is opened.
-                ComputeLibraryVersion libVer = await Cached.GetOrUpdateLibraryVersionAsync(Client.Connection, lib.LibraryVersions[0].LibraryVersionId); //note - this currently caches results
-                Mouse.OverrideCursor = null;
-
-                // Used during testing to ignore errors
-                if (this.NavigationService != null)
+                try
                 {
-                    this.NavigationService.Navigate(new FunctionSelector(libVer, this.msm));
-                }
+                    // retrieves methods from Connect
+                    ComputeLibrary lib = (sender as Button).DataContext as ComputeLibrary;
+                    Mouse.OverrideCursor = Cursors.Wait;
+                    // Only the first listed version of the library is opened.
+                    ComputeLibraryVersion libVer = await Cached.GetOrUpdateLibraryVersionAsync(Client.Connection, lib.LibraryVersions[0].LibraryVersionId); //note - this currently caches results
 
-                inProgress = false;
+                    // Used during testing to ignore errors
+                    if (this.NavigationService != null)
+                    {
+                        this.NavigationService.Navigate(new FunctionSelector(libVer, this.msm));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Error getting the library: {ex.Message}");
+                }
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                    inProgress = false;
+                }
             }
 
         }

@@ -105,13 +105,20 @@ namespace Cyredor.Compute.DesktopUtils
         }
 
         /// <summary>
-        /// Exceptions are not caught here; an invalid ID raises out of an async void handler.
+        /// An invalid ID shows its message in the details, as the preview lookup does.
         /// </summary>
         private async void SubmitCalc(object sender, RoutedEventArgs e)
         {
-            // Passes true for io here, unlike the preview lookup.
-            var calc = await GetCalc(true);
-            this.msm.SetCalc(calc);
+            try
+            {
+                // Passes true for io here, unlike the preview lookup.
+                var calc = await GetCalc(true);
+                this.msm.SetCalc(calc);
+            }
+            catch (ArgumentException ex)
+            {
+                CalcDetails.Text = ex.Message;
+            }
         }
 
         private void BackToLibraries(object sender, RoutedEventArgs e)

@@ -55,7 +55,8 @@ namespace Cyredor.Compute.Connect
         }
 
         /// <summary>
-        /// The default arguments are used only when the matching Config value is null.
+        /// The caller's client id goes with its secret. The default tenant and API id arguments are
+        /// used only when the matching Config value is null.
         /// </summary>
         public static async Task<string> WithClientSecretAsync(string clientID, string clientSecret, string tenantID = "YOUR_TENANT_ID", string computeApiID = "api://YOUR_COMPUTE_API_ID")
         {
@@ -66,7 +67,7 @@ namespace Cyredor.Compute.Connect
 
             IConfidentialClientApplication app;
             app = ConfidentialClientApplicationBuilder
-                .Create(Config.ClientId ?? clientID)
+                .Create(clientID)
                 .WithAuthority(new Uri($@"{Config.Authority}{Config.TenantId ?? tenantID}/v2.0"), true)
                 .WithClientSecret(clientSecret)
                 .Build();

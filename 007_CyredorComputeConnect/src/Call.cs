@@ -502,7 +502,7 @@ namespace Cyredor.Compute.Connect
             }
             else if (persistentCalcId != "")
             {
-                str.Append($"/bypersistentcalcid?persistentcalcid={persistentCalcId}&major={major}&minor={minor}&patch={patch}");
+                str.Append($"/bypersistentcalcid?persistentcalcid={Uri.EscapeDataString(persistentCalcId)}&major={major}&minor={minor}&patch={patch}");
             }
             else
             {
@@ -510,9 +510,8 @@ namespace Cyredor.Compute.Connect
             }
 
             // The first parameter is always added with '?' above, so every parameter here starts
-            // with '&'. The ClientName and persistentCalcId values are inserted without URL
-            // encoding.
-            str.Append($"&jobNumber={connection.JobNumber}&isBatch={batch}&client={connection.ClientName}&resultType={resultType.ToString().ToLower()}&useFanOut={useFanOut}&parallel={parallel}&enriched={enriched}");
+            // with '&'.
+            str.Append($"&jobNumber={connection.JobNumber}&isBatch={batch}&client={Uri.EscapeDataString(connection.ClientName ?? "")}&resultType={resultType.ToString().ToLower()}&useFanOut={useFanOut}&parallel={parallel}&enriched={enriched}");
 
             // A null body becomes an empty string, which makes GenericAsync infer a GET instead of
             // a POST.

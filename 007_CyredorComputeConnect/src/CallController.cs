@@ -126,6 +126,11 @@ namespace Cyredor.Compute.Connect
                 LaunchTimer.Start();
                 ResetTimer.Stop();
                 ResetTimer.Start();
+                // A full queue is sent at once rather than after the quiet period.
+                if (queue.Count >= CallConfiguration.ResultTypeToBatchSize[ci.ResultType])
+                {
+                    ProcessQueues(this, null!);
+                }
             }
             var result = await task.Tsc.Task;
             Log.Verbose($"Calc '{ci.CallInputId}' returned, result: " + result.Result);
@@ -308,7 +313,7 @@ namespace Cyredor.Compute.Connect
             {
                 foreach (var passenger in passengers)
                 {
-                    passenger.Tsc.SetException(ex);
+                    passenger.Tsc.TrySetException(ex);
                 }
                 return;
             }

@@ -193,7 +193,8 @@ public static class FileIO
                     foreach (var item in enumerable)
                     {
                         string uploadedFile;
-                        switch (item)
+                        // A list read from a JSON body holds JSON values; their text is the path.
+                        switch (item is Newtonsoft.Json.Linq.JValue jValue ? jValue.Value : item)
                         {
                             case string fileString:
                             {

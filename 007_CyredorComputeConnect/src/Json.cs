@@ -38,7 +38,8 @@ public static class Json
 
             // JsonConvert can still pass without namespace if the root object is an array or a string
             if (
-                drameZoResult.DrameZoResultItems == null
+                drameZoResult == null
+                || drameZoResult.DrameZoResultItems == null
                 && drameZoResult.Errors == null
                 && drameZoResult.Warnings == null
                 && drameZoResult.Remarks == null

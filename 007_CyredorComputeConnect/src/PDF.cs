@@ -156,15 +156,15 @@ public static class PDF
         // Get the url of the pdf conversion service
         var pdfserviceurl = File.Exists(Config.PdfServiceFilePath) ? File.ReadAllText(Config.PdfServiceFilePath).Trim() : "https://compute-web-pdf.example/";
 
-        // The client is shared, and its default Authorization header is overwritten on every call;
-        // concurrent calls with different connections can race on it.
+        // The client is shared, so the Authorization header goes on this request alone.
         var HttpClient = Client.HTTP.Value;
 
         var accessToken = await connection.GetAccessToken();
         var jsonContent = new StringContent(body, Encoding.UTF8, "application/json");
-        HttpClient.DefaultRequestHeaders.Authorization =
+        using var request = new HttpRequestMessage(HttpMethod.Post, pdfserviceurl) { Content = jsonContent };
+        request.Headers.Authorization =
             new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
-        var response = await HttpClient.PostAsync(pdfserviceurl, jsonContent);
+        var response = await HttpClient.SendAsync(request);
 
         // handle if the result was not successful
         if (!response.IsSuccessStatusCode)
@@ -177,7 +177,7 @@ public static class PDF
         }
 
         // create the directory if it doesn't already exist (this doesn't crash if directory already exists)
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
 
         // save the pdf contents on stream to output path
         using var fileStream = File.Create(path);

@@ -55,5 +55,12 @@ public class CallTests
         Assert.Contains("isBatch=True", request.PathAndQuery);
         Assert.Equal(new object[] { 2.0, 4.0, 6.0 }, results.Select(r => ((DotNetSdk.DrameZoResult)r.Result!).DrameZoResultItems[0].Value));
         Assert.Throws<Exception>(() => new CallInput(calc, new Dictionary<string, object?>()));
+
+        // a full queue goes at once, without waiting for a quiet period
+        var configuration = new CallConfiguration { LaunchDelayMs = 60000 };
+        configuration.ResultTypeToBatchSize[Call.ResultType.Mini] = 2;
+        using var eager = new CallController(configuration, ConnectionTo(server));
+        var full = Task.WhenAll(new[] { 4.0, 5.0 }.Select(x => eager.ExecuteCalculation(new CallInput(calc, new Dictionary<string, object?> { ["x"] = x }))));
+        Assert.Same(full, await Task.WhenAny(full, Task.Delay(10000)));
     }
 }

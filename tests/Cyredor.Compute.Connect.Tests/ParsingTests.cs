@@ -31,18 +31,27 @@ public class ParsingTests
     }
 
     [Fact]
-    public void FileNamesAreMadeUniqueAndNeedAFileType()
+    public void FileNamesAreMadeUniqueAndKeepTheirFileType()
     {
         var controller = new FileNameController();
         Assert.Equal("a.txt", controller.GetFileName("a.txt"));
         Assert.Equal("a(1).txt", controller.GetFileName("a", extension: ".txt"));
         Assert.Equal("a_x(2).txt", controller.GetFileName("a.txt", "_x"));
         Assert.Equal("a.txt", new FileNameController(false).GetFileName("a.txt"));
-        Assert.Throws<Exception>(() => controller.GetFileName("noext"));
+        Assert.Equal("noext", controller.GetFileName("noext"));
+        Assert.Equal("b.TXT", controller.GetFileName("b.TXT"));
 
         Assert.Equal(".pdf", new FileParam("r.pdf", "f").FileType);
         Assert.Throws<ArgumentNullException>(() => new FileParam("", "f"));
         Assert.Throws<ArgumentNullException>(() => new FileParam("r.pdf", ""));
-        Assert.Throws<Exception>(() => new FileParam("r.PDF", "f"));
+        Assert.Equal(".PDF", new FileParam("r.PDF", "f").FileType);
+        Assert.Equal("", new FileParam("r", "f").FileType);
+        Assert.Empty(new DotNetSdk.FileIO.ComputeFile(Array.Empty<byte>(), "empty.txt").GetLines());
+    }
+
+    [Fact]
+    public void VersionStringsHaveADashOnlyBeforeASuffix()
+    {
+        Assert.Equal("1.2.3", new LibraryVersion(1, 2, 3, "", "", 1, "").Version);
     }
 }

@@ -79,6 +79,10 @@ public class StandInTests
         Assert.Equal(2L, result!.DrameZoResultItems[0].Value);
         Assert.Equal("AB\nCD", new StreamReader(result.DrameZoResultFileItems[0].FileData.GetStream()).ReadToEnd());
         Assert.Equal("AB\nCD", System.Text.Encoding.UTF8.GetString(await FileIO.GetFileFromBlobAsync(result.DrameZoResultFileItems[0].FileLink.ToString())));
+
+        // a batch's JSON body names one file per item
+        var body = await FileIO.FindAndUploadFiles(connection, upper.CalcId, Newtonsoft.Json.JsonConvert.SerializeObject(new { file = new[] { path, path } }), true);
+        Assert.Equal(new[] { "in.txt", "in(1).txt" }, Newtonsoft.Json.Linq.JObject.Parse(body)["file"]!.Select(f => (string)f["FileName"]!));
     }
 
     [Fact]
@@ -88,6 +92,11 @@ public class StandInTests
         var path = Path.Combine(TestEnv.DataHome, "out", "report.pdf");
         await PDF.Create(path, "<p>M = 4 kNm</p>", connection, new PDF.HeaderDetails { JobNumber = "12345" }, overwrite: true);
         Assert.StartsWith("%PDF", File.ReadAllText(path));
+
+        // a bare file name is written to the working folder
+        Directory.SetCurrentDirectory(Path.GetDirectoryName(path)!);
+        await PDF.Create("bare.pdf", "<p>M = 4 kNm</p>", connection, overwrite: true);
+        Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(Path.GetDirectoryName(path)!, "bare.pdf")));
     }
 
     [Fact]
@@ -102,5 +111,10 @@ public class StandInTests
         Environment.SetEnvironmentVariable("COMPUTE_CLIENTSECRET", "wrong");
         try { await Assert.ThrowsAnyAsync<Exception>(() => Call.GetUsersAsync(new Connection(ConfigMode.PROXY))); }
         finally { Environment.SetEnvironmentVariable("COMPUTE_CLIENTSECRET", "test-secret"); }
+
+        // the caller's secret goes with the caller's id, whatever auth.json names
+        Config.ClientId = "another-app";
+        try { Assert.NotEmpty(await AcquireToken.WithClientSecretAsync("test-client", "test-secret")); }
+        finally { Config.ClientId = null; }
     }
 }

@@ -107,6 +107,12 @@ public class DynTests
         // an empty input stops the node before it sends anything
         await Run(empty, TimeSpan.Zero, 1.0, 2.0, "", false);
         Assert.Empty(empty.OutPorts);
+
+        // inputs of differing structure keep their warning and send nothing
+        var mismatched = await Open("Simply supported beam");
+        await Run(mismatched, TimeSpan.FromSeconds(1), List(1.0, 2.0), List(4.0), List("a", "b"), false);
+        Assert.Equal("All inputs must have the same data structure!", mismatched.ToolTipText);
+        Assert.Empty(mismatched.OutPorts);
     }
 
     [Fact]

@@ -154,12 +154,13 @@ namespace Cyredor.Compute.Dyn.Nodes
                 // so the length of the first input stands for the number of calculations.
                 var count = data.First().Value.Count;
 
-                GetTopology(obj);
+                // Clears the warnings from the last run; inputs that differ in structure stop here
+                // with their warning shown.
+                ClearErrorsAndWarnings();
+                if (!GetTopology(obj)) return;
 
                 // Handle reporting if necessary
                 var resultType = Call.ResultType.Mini;
-                // Clears the warnings from the last run before the new request is sent.
-                ClearErrorsAndWarnings();
                 if (_report)
                 {
                     resultType = Call.ResultType.Full;
@@ -281,7 +282,7 @@ namespace Cyredor.Compute.Dyn.Nodes
         Dictionary<string, int> branches = new Dictionary<string, int>();
         string topology;
 
-        private void GetTopology(object obj)
+        private bool GetTopology(object obj)
         {
             topology = null;
             datacount = 0;
@@ -318,11 +319,12 @@ namespace Cyredor.Compute.Dyn.Nodes
                 if (topology != topologyi || datacount != datacounti)
                 {
                     Warning("All inputs must have the same data structure!", true);
-                    // Stops at the first input that does not match. DataBridgeCallback still goes
-                    // on to send the calculation after this warning.
-                    return;
+                    // Stops at the first input that does not match, and DataBridgeCallback sends
+                    // nothing.
+                    return false;
                 }
             }
+            return true;
         }
 
         private void RecursivelyCreateTopology(ArrayList list)

@@ -60,15 +60,15 @@ namespace Cyredor.Compute.Dyn.Nodes
                 data.Add("grade", 1);
                 data.Add("proportionalFlowDepth", 1);
 
-                _hasData = true;
                 // -1 and CancellationToken.None are passed straight through; the response is
                 // expected to be a string-keyed dictionary.
                 _response = await ComputeConnect.ComputeConnect.Run("57ed23dc-3c0f-4b74-9cda-4d3fc4dc947b", data, -1, CancellationToken.None);
+                _hasData = true;
 
                 System.Diagnostics.Debug.WriteLine("Write from IOP");
-                // Runs on the callback's continuation context, not explicitly dispatched to the UI
-                // thread like ExpandObject does.
-                Expire();
+                // Dispatched to the UI thread like ExpandObject does, so the ports exist before
+                // the build that Expire triggers.
+                DispatchOnUIThread(() => Expire());
             }
             catch (Exception e)
             {
@@ -137,15 +137,12 @@ namespace Cyredor.Compute.Dyn.Nodes
             {
                 // Ports are only created while none exist, so a later response with different keys
                 // keeps the first port layout.
-                DispatchOnUIThread(delegate
+                for (int i = 0; i < _tempData.Count(); i++)
                 {
-                    for (int i = 0; i < _tempData.Count(); i++)
-                    {
-                        var key = _tempData.ElementAt(i).Key;
-                        OutPorts.Add(new PortModel(PortType.Output, this, new PortData(key, key)));
-                    }
-                    RegisterAllPorts();
-                });
+                    var key = _tempData.ElementAt(i).Key;
+                    OutPorts.Add(new PortModel(PortType.Output, this, new PortData(key, key)));
+                }
+                RegisterAllPorts();
             }
 
             // A fresh key per response, so ComputeOutput reads the values of this run rather than
@@ -185,8 +182,8 @@ namespace Cyredor.Compute.Dyn.Nodes
                 // reset flag
                 _hasData = false;
 
-                // assign output node values
-                for (int i = 0; i < _tempData.Count(); i++)
+                // assign output node values, to the ports made from the first response
+                for (int i = 0; i < Math.Min(_tempData.Count(), OutPorts.Count); i++)
                 {
                     // Each output i reads the i-th entry stored under _guid, so the order of
                     // _tempData must match the port order.

@@ -70,7 +70,7 @@ namespace Cyredor.Compute.Dyn.Nodes
                 ClearErrorsAndWarnings();
 
                 // The title follows the upstream node's name, e.g. "Points" becomes "Points (EO)".
-                Name = InPorts[0].Connectors[0].Start.Name + " (EO)";
+                Name = InPorts[0].Connectors[0].Start.Owner.Name + " (EO)";
 
 
                 // A new key per input value keeps ComputeOutputExpando reading the current

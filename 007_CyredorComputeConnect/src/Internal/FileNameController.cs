@@ -5,10 +5,10 @@ namespace Cyredor.Compute.Connect.Internal;
 internal class FileName
 {
     /// <summary>
-    /// The extension must be lowercase letters only: "a.TXT" or "a.tar1" does not match and throws,
-    /// and a name without a dot throws as well.
+    /// The extension is the last dot and the letters and digits after it: "a.TXT" gives ".TXT",
+    /// "a.tar1" gives ".tar1", and a name without one has an empty extension.
     /// </summary>
-    private readonly string FileTypeRegex = @"^(.*)(\.[a-z]*)$";
+    private readonly string FileTypeRegex = @"^(.*?)(\.[A-Za-z0-9]*)?$";
     public string Extension;
     public string Name;
     public int Repeat;

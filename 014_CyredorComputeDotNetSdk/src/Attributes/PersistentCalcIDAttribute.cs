@@ -45,9 +45,7 @@ namespace Cyredor.Compute.DotNetSdk.Attributes
             }
             catch (ArgumentNullException)
             {
-                // The message goes into paramName, because this overload takes only the parameter
-                // name.
-                throw new ArgumentNullException("The string to be parsed is null.");
+                throw new ArgumentNullException(nameof(persistentCalcID), "The string to be parsed is null.");
             }
 
             // This is always true when reached, because every failure path above throws.

@@ -53,9 +53,9 @@ namespace Cyredor.Compute.DotNetSdk.Attributes
             this.patch = patch;
             this.changelog = changelog;
 
-            // The hyphen is always added, so an empty suffix gives, for example, 1.2.3- for major
-            // 1, minor 2 and patch 3. With the suffix "beta", the result is 1.2.3-beta.
-            displayRevision = $"{this.major}.{this.minor}.{this.patch}-{versionSuffix}";
+            // The hyphen is added only with a suffix: 1.2.3 for major 1, minor 2 and patch 3, and
+            // 1.2.3-beta with the suffix "beta".
+            displayRevision = string.IsNullOrEmpty(versionSuffix) ? $"{this.major}.{this.minor}.{this.patch}" : $"{this.major}.{this.minor}.{this.patch}-{versionSuffix}";
         }
 
         /// <summary>

@@ -125,10 +125,10 @@ namespace Cyredor.Compute.DotNetSdk.FileIO
         /// </summary>
         public IEnumerable<string> GetLines()
         {
-            // The first ReadLine result is yielded even when it is null, so an empty file gives a
-            // single null element rather than an empty sequence.
+            // An empty file gives an empty sequence.
             StreamReader sr = GetStreamReader();
             var line = sr.ReadLine();
+            if (line == null) yield break;
             yield return line;
             while (line != null)
             {

@@ -21,11 +21,11 @@ namespace Cyredor.Compute.DotNetSdk.FileIO.Internal
         /// </summary>
         public string FileType;
         /// <summary>
-        /// The lazy ".*" means group 1 starts at the last dot. For "report.v2.pdf" the group is
-        /// ".pdf". Only lower case letters are matched, so "a.PDF" or "a.mp3" fails to match, while
-        /// "a." matches with a type of ".".
+        /// Group 1 is the last dot and the letters and digits after it. For "report.v2.pdf" the
+        /// group is ".pdf", "a.PDF" gives ".PDF", "a.mp3" gives ".mp3", "a." gives "." and a name
+        /// without a dot an empty type.
         /// </summary>
-        private readonly string FileTypeRegex = "^.*(\\.[a-z]*)$";
+        private readonly string FileTypeRegex = "^.*?(\\.[A-Za-z0-9]*)?$";
 
         /// <summary>
         /// Not for public use.
@@ -43,7 +43,6 @@ namespace Cyredor.Compute.DotNetSdk.FileIO.Internal
                 throw new ArgumentNullException("Parameter folder must contain a value");
             }
             FileName = fileName;
-            // This throws when the name has no dot followed only by lower case letters at its end.
             FileType = FindFileType(fileName);
             Folder = folder;
         }

@@ -103,11 +103,9 @@ public class CalcRecord
             throw new UriFormatException("Output was not a url. This method can only be run when the result is a single file output url");
         }
 
-        // A client is created per call and disposed after the download; if the download throws,
-        // Dispose is skipped for this instance.
-        var httpClient = new HttpClient();
+        // A client is created per call and disposed after the download, also when it throws.
+        using var httpClient = new HttpClient();
         var files = await GetFileBytesAsync(uriResult, httpClient);
-        httpClient.Dispose();
 
         return files;
     }

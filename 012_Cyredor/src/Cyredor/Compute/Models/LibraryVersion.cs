@@ -166,9 +166,9 @@ public class LibraryVersion
         Minor = minor;
         Patch = patch;
         Suffix = suffix;
-        // The suffix is always appended after a dash, e.g. (1,2,3,"beta.1") gives "1.2.3-beta.1",
-        // while an empty suffix gives "1.2.3-" with a trailing dash.
-        Version = new Version(major, minor, patch).ToString() + "-" + suffix;
+        // The suffix is appended after a dash, e.g. (1,2,3,"beta.1") gives "1.2.3-beta.1", while
+        // an empty suffix gives "1.2.3".
+        Version = new Version(major, minor, patch).ToString() + (String.IsNullOrEmpty(suffix) ? "" : "-" + suffix);
         IsPrerelease = !String.IsNullOrEmpty(Suffix);
         Description = description;
         UserId = userId;
@@ -184,15 +184,14 @@ public class LibraryVersion
     /// <param name="publishLocation">Local path or url for published LibraryVersion</param>
     public LibraryVersion(string version, string description, int userId, string publishLocation)
     {
-        // Only the first dash separates the suffix; for "1.0.0-beta-2" the Suffix becomes "beta"
-        // while Version keeps the full string.
-        var versionParts = version.Split('-');
+        // Only the first dash separates the suffix; for "1.0.0-beta-2" the Suffix is "beta-2".
+        var versionParts = version.Split('-', 2);
         // System.Version needs two to four numeric parts; a bad base part throws here.
         var versionBaseParts = new System.Version(versionParts[0]);
         Major = versionBaseParts.Major;
         Minor = versionBaseParts.Minor;
-        // For a two-part version such as "1.2", Build is -1, so Patch becomes -1.
-        Patch = versionBaseParts.Build;
+        // For a two-part version such as "1.2", Build is -1, and Patch becomes 0.
+        Patch = Math.Max(versionBaseParts.Build, 0);
         // Version keeps the input as given, so it may differ from the string the numeric
         // constructor would build from the same parts.
         Version = version;
