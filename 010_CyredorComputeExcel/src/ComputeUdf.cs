@@ -512,11 +512,12 @@ namespace Cyredor.Compute.Excel
 
 					var result = task.Result;
 					
-					// add to cache
-					Common.MemCache.AddOrGetExisting(cacheKey, task.Result, Common.CachePolicy);
+					// add to cache, a report under the report key that is checked first
+					var resultKey = userWants == UserWants.HtmlReport || userWants == UserWants.PlainTextReport ? cacheReportKey : cacheKey;
+					Common.MemCache.AddOrGetExisting(resultKey, task.Result, Common.CachePolicy);
 
 					Logger.Information($"{id} Returning calculated results");
-					return HandleResultAndSideEffects(cacheKey, result, wbwsname, ewrArg, outputArg, filepathArg, userWants, currentFolder, _calc, cellName);
+					return HandleResultAndSideEffects(resultKey, result, wbwsname, ewrArg, outputArg, filepathArg, userWants, currentFolder, _calc, cellName);
 				}
 				else
 				{
@@ -529,7 +530,7 @@ namespace Cyredor.Compute.Excel
 			catch (Exception x)
 			{
 				Logger.Error("Excel error: " + x);
-				return (ExcelError) ExcelError.ExcelErrorGettingData;
+				return $"Error: {x.Message}";
 			}
 		}
 
@@ -630,7 +631,8 @@ namespace Cyredor.Compute.Excel
 						});
 					}
 
-					if (string.IsNullOrEmpty(outputArg))
+					// The "results" option gives the first result, as no option does.
+					if (string.IsNullOrEmpty(outputArg) || outputArg.Trim().ToLower() == "results")
 					{
 						if (acr.DrameZoResultItems?.Count >= 1)
 						{
@@ -832,7 +834,7 @@ namespace Cyredor.Compute.Excel
 					excelInput = ParseInput(excelInput, calcInput, !allowEmptyCells);
 
 					// if an input is a list, but the user hasn't entered as a string, bracket the obj
-					if (TypeHelpers.IsInputList(calcInput) && !TypeHelpers.IsStringInListFormat(excelInput.ToString()))
+					if (TypeHelpers.IsInputList(calcInput) && excelInput != null && !TypeHelpers.IsStringInListFormat(excelInput.ToString()))
 					{
 						// Single values for list inputs are wrapped, e.g. 5 becomes [5] and abc
 						// becomes ["abc"].

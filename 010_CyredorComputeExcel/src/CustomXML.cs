@@ -36,8 +36,8 @@ namespace Cyredor.Compute.Excel
             // Removes the existing part first so the workbook holds one part per namespace after
             // the add.
             ClearAllStoredData();
-            // Serialised JSON is escaped before being placed as element text, and
-            // ReadAllStoredData reverses the same mapping.
+            // Serialised JSON is escaped before being placed as element text, and the XML parser
+            // reverses it when ReadAllStoredData reads the text.
             string serialised = XmlEscape(JsonConvert.SerializeObject(usersToJobNumbers));
             string xml = @"<?xml version=""1.0"" encoding=""utf-8"" ?><dramezojob xmlns=""" + xmlNamespace + "\" > <jobnumber>" + serialised + "</jobnumber></dramezojob>";
 
@@ -269,7 +269,7 @@ namespace Cyredor.Compute.Excel
                 // namespaced elements.
                 myCustXMLPart.NamespaceManager.AddNamespace("x", xmlNamespace);
 
-                string potatoes = XmlUnescape(myCustXMLPart.SelectSingleNode("/x:dramezojob/x:jobnumber").Text);
+                string potatoes = myCustXMLPart.SelectSingleNode("/x:dramezojob/x:jobnumber").Text;
 
                 var res = JsonConvert.DeserializeObject<Dictionary<string, object>>(potatoes);
 
@@ -291,11 +291,11 @@ namespace Cyredor.Compute.Excel
         }
 
         /// <summary>
-        /// Reverses XmlEscape using the same three tokens.
+        /// Reverses XmlEscape using the same three tokens, the ampersand last.
         /// </summary>
         public static string XmlUnescape(string escaped)
         {
-            return escaped.Replace("&amp;", "&").Replace("&lt;", "<").Replace("&gt;", ">");
+            return escaped.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
         }
     }
 }

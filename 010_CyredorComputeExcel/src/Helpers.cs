@@ -49,6 +49,8 @@ namespace Cyredor.Compute.Excel{
 
         public static object ParseResult(object result)
         {
+            // A null value stays null, so its cell is left empty.
+            if (result == null) return null;
             var baseType = result.GetType();
             // Numbers, booleans and strings pass to the cell as they are; lists and objects become
             // a JSON string because a cell cannot hold them.

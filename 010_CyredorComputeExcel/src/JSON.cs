@@ -30,10 +30,10 @@ namespace Cyredor.Compute.Excel
             try
             {
                 // Input that parses but is not a list, such as a JSON object, throws
-                // JsonSerializationException, which is not caught here.
+                // JsonSerializationException.
                 items = JsonConvert.DeserializeObject<List<Object>>(jsonList);
             }
-            catch (JsonReaderException)
+            catch (Exception e) when (e is JsonReaderException or JsonSerializationException)
             {
                 // Not matching the JSON input type
                 return new object[,] { { "Input string is not a valid json list" } };

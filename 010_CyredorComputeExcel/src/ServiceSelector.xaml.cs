@@ -76,6 +76,8 @@ namespace Cyredor.Compute.Excel
           100,
           (parm) =>
           {
+            // a term changed since, or cut below three characters, has its own list already
+            if (SearchPhrase.Text.Trim() != searchTerm) return;
             var allKeys = searchServices.Keys.ToList();
             var foundKeys = new List<Service>();
             foreach (var key in allKeys)

@@ -260,11 +260,11 @@ namespace Cyredor.Compute.Excel
         public static void CheckInputCell(object item, Input input, Boolean throwOnMissing = true,
             string prependMessage = "Error")
         {
-            // An optional input that is missing or empty skips all further checks, including the
-            // option list.
+            // An optional input that is missing or empty, or any such input when missing values
+            // are allowed, skips all further checks, including the option list.
             if (item is ExcelMissing || item is ExcelEmpty)
             {
-                if (input.IsOptional)
+                if (input.IsOptional || !throwOnMissing)
                 {
                     return;
                 }

@@ -52,6 +52,7 @@ public class ExcelTests
         Assert.Contains("<p>M = w L<sup>2</sup> / 8 = 4 kNm</p>", File.ReadAllText(Path.Combine(Folder, "m.html")));
         Assert.Equal(Path.Combine(Folder, "m.json"), Cell("A5", Moment, 2.0, 4.0, null, null, "json", "m.json"));
         Assert.StartsWith("No data identified by symbol 'X'", (string)Cell("A6", Moment, 2.0, 4.0, null, null, "X"));
+        Assert.Equal(4.0, Cell("A9", Moment, 2.0, 4.0, null, null, "results"));
         Assert.Equal("Error, inputs: Input item \"L\" was missing", Cell("A7", Moment, 2.0));
         Cell("A7", Moment, 2.0, null, null, "C7");
         Assert.Equal("A7 Error, inputs: Input item \"L\" was missing", Sheet().Range["C7"].Value);
@@ -87,7 +88,8 @@ public class ExcelTests
         Assert.Equal(new object[,] { { 1L, "a", "[2]" } }, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "[1,\"a\",[2]]", true));
         Assert.Equal(new object[,] { { 1L }, { 2L } }, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "[1,2]"));
         Assert.Equal(new object[,] { { "Input string is not a valid json list" } }, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "not json"));
-        Assert.Equal(ExcelError.ExcelErrorValue, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "{\"a\":1}"));
+        Assert.Equal(new object[,] { { "Input string is not a valid json list" } }, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "{\"a\":1}"));
+        Assert.Equal(new object[,] { { 1L }, { null } }, Cell("G1", "DrameZo.JSON.ExpandJsonListToRange", "[1,null]"));
         Assert.Equal(3L, Cell("G1", "DrameZo.JSON.GetListItemByPosition", "[1,2,3]", -1.0));
         Assert.StartsWith("Input position '3' is outside", (string)Cell("G1", "DrameZo.JSON.GetListItemByPosition", "[1,2,3]", 3.0));
         Assert.Equal(new object[,] { { "x" }, { "y" } }, Cell("G1", "DrameZo.JSON.GetJsonKeys", "{\"a\":{\"x\":1,\"y\":2}}", "a"));

@@ -246,10 +246,11 @@ namespace Cyredor.Compute.Excel.XMLSettings
                 if (change.ShowDialog() == true)
                 {
                     ConfigXML.Job.Value = tentativeJn;
-                    // Only the folder is written here, with no "UpdatedAt" entry.
+                    // The folder and a fresh timestamp are written with the number, as the selector does.
                     ConfigXML.Job.AdditionalProps = new Dictionary<string, object>()
                     {
-                        {"WorkbookPath", currentFolder}
+                        {"WorkbookPath", currentFolder},
+                        {"UpdatedAt", DateTime.Now}
                     };
                     CustomXML.Write(ConfigXML.Job);
                 }
