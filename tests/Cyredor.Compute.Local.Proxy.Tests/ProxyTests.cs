@@ -126,6 +126,12 @@ public class ProxyTests
         Assert.Equal(HttpStatusCode.BadRequest, (await Http().PostAsync("/api/libraryversions/trywarmup", Body($"{{\"calcId\": {moment.CalcId}, \"libraryVersionId\": {moment.LibraryVersionId}}}"))).StatusCode);
         await Call.WarmupByLibraryVersion(connection, moment.LibraryVersionId);
         Assert.True(Proxy.Eventually(() => Installed(moment.LibraryVersionId)));
+
+        // an installed version asked for by a server the proxy does not know
+        var unknown = new HttpClient { BaseAddress = new Uri(Proxy.Address) };
+        unknown.DefaultRequestHeaders.Add("dramezo-server", "https://unknown.test/api/");
+        var warmup = await unknown.PostAsync("/api/libraryversions/trywarmup", Body($"{{\"libraryVersionId\": {moment.LibraryVersionId}}}"));
+        Assert.Equal((HttpStatusCode.BadRequest, "The library version is not installed for this server"), (warmup.StatusCode, await warmup.Content.ReadAsStringAsync()));
     }
 
     [Fact]
@@ -144,8 +150,12 @@ public class ProxyTests
 
         await Http().PostAsync($"/download?calcId={moment.CalcId}", null);
         Assert.True(Proxy.Eventually(() => Installed(moment.LibraryVersionId)));
+        // with two versions of the library installed, deleting all removes the library too
+        var older = (await Call.GetCalcsByPersistentCalcIdAsync(connection, MomentId, latest: false)).Single(c => c.Version == "1.0.0");
+        await Http().PostAsync($"/download?calcId={older.CalcId}", null);
+        using (var db = Proxy.Db()) Assert.True(Proxy.Eventually(() => db.LocalLibraryVersions.AsNoTracking().Count(l => l.InstallationStatus == (int)InstallationStatus.Installed) == 2));
         await Http().DeleteAsync("/download");
-        using (var db = Proxy.Db()) Assert.Empty(db.LibraryVersions);
+        using (var db = Proxy.Db()) Assert.Equal((0, 0), (db.LibraryVersions.Count(), db.Libraries.Count(l => l.ServerId == serverId)));
     }
 
     [Fact]
@@ -159,6 +169,9 @@ public class ProxyTests
         var serverId = db.LibraryVersions.Single(v => v.LibraryVersionId == moment.LibraryVersionId).ServerId;
         var usage = new LocalLibraryUsage { CalcId = moment.CalcId, LibraryId = 14, ServerId = serverId, DateUsed = DateTime.UtcNow.AddHours(-2), ClientName = "test", JobNumber = "1" };
         db.LocalLibraryUsage.Add(usage);
+        // usage for a server that can't be reached does not hold back the others
+        db.Libraries.Add(new Library { LibraryId = 14, ServerId = 1, Name = "", Slug = "", Assembly = "", Repository = "", Provider = "", Visibility = "" });
+        db.LocalLibraryUsage.Add(new LocalLibraryUsage { CalcId = moment.CalcId, LibraryId = 14, ServerId = 1, DateUsed = usage.DateUsed, ClientName = "test", JobNumber = "1" });
         db.SaveChanges();
         // the report runs a minute after start, then hourly
         Assert.True(Proxy.Eventually(() => db.LocalLibraryUsage.AsNoTracking().Single(u => u.Id == usage.Id).Transmitted, 120));

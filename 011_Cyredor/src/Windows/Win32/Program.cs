@@ -98,7 +98,8 @@ static void RunProxy(string[] args)
             "Compute",
             "localProxy.txt");
         // Both addresses are published only after the server is listening: first the TCP port,
-        // then the socket path. Readers depend on this line order.
+        // then the socket path. Readers depend on this line order. The folder is made on a first run.
+        Directory.CreateDirectory(Path.GetDirectoryName(localProxyFilePath)!);
         await File.WriteAllLinesAsync(localProxyFilePath, localAddress);
 
         // Update calc inputs

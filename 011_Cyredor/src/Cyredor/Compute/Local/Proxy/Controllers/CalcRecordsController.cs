@@ -108,6 +108,10 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             }
             // Find the calc using the persistent calcid
             string remoteServerAddress = Request.Headers["dramezo-server"]!;
+            if (string.IsNullOrEmpty(remoteServerAddress))
+            {
+                remoteServerAddress = Cyredor.Compute.Connect.Config.DefaultRemoteServer;
+            }
             Connection connection = new Connection(jobNumber:jobNumber){
                 ServerAddress = remoteServerAddress,
                 ClientName = client
@@ -310,7 +314,7 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
             {
                 _logger.LogError("RunLocal error\n" + err);
                 StringValues server = Request.Headers["dramezo-server"];
-                return RunRemote(JsonConvert.SerializeObject(body), calc.CalcId, client, jobNumber, isBatch, resultType, server);
+                return RunRemote(JsonConvert.SerializeObject(body), calc.CalcId, client, jobNumber, isBatch, resultType, StringValues.IsNullOrEmpty(server) ? Cyredor.Compute.Connect.Config.DefaultRemoteServer : server);
             }
         }
 

@@ -36,6 +36,10 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
                 return BadRequest();
             }
             string remoteServerAddress = Request.Headers["dramezo-server"]!;
+            if (string.IsNullOrEmpty(remoteServerAddress))
+            {
+                remoteServerAddress = Cyredor.Compute.Connect.Config.DefaultRemoteServer;
+            }
             Connection connection = new Connection()
             {
                 ServerAddress = remoteServerAddress

@@ -107,6 +107,10 @@ namespace Cyredor.Compute.Local.Proxy.Controllers
                 _logger.LogInformation("warmup local");
                 var server = await _context.RemoteServers.Where(s => s.ServerUrl == serverAddress).FirstOrDefaultAsync();
                 var localLibraryVersion = await _context.LocalLibraryVersions.Where(l => l.LibraryVersionId == version.LibraryVersionId).FirstOrDefaultAsync();
+                if (server == null || localLibraryVersion == null)
+                {
+                    return BadRequest("The library version is not installed for this server");
+                }
 
                 if (!_processManager.CheckProcessRunning(localLibraryVersion.LibraryVersionId, server.ServerId))
                 {

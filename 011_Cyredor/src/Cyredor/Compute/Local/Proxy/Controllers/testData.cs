@@ -153,11 +153,11 @@ namespace Cyredor.Compute.Local.Proxy.Controllers;
                  var endpoint = new UnixDomainSocketEndPoint($"{sandboxPath}\\function\\socket.tmp");
                  await socket.ConnectAsync(endpoint).ConfigureAwait(false);
                  
-                 return new NetworkStream(socket, ownsSocket: false);
+                 return new NetworkStream(socket, ownsSocket: true);
              }
          };
          
-         var httpClient = new HttpClient(socketsHandler);
+         using var httpClient = new HttpClient(socketsHandler);
          var request = new HttpRequestMessage();
          request.Method = HttpMethod.Get;
          request.RequestUri = new Uri("http://127.0.0.1:50097/socketTest");
@@ -181,11 +181,11 @@ namespace Cyredor.Compute.Local.Proxy.Controllers;
                  var endpoint = new UnixDomainSocketEndPoint($"{sandboxPath}\\function\\socket.tmp");
                  await socket.ConnectAsync(endpoint).ConfigureAwait(false);
 
-                 return new NetworkStream(socket, ownsSocket: false);
+                 return new NetworkStream(socket, ownsSocket: true);
              }
          };
 
-         var httpClient = new HttpClient(socketsHandler);
+         using var httpClient = new HttpClient(socketsHandler);
          httpClient.BaseAddress = new Uri("http://localhost");
          var response = await httpClient.GetAsync("/alive").ConfigureAwait(false);
          var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);

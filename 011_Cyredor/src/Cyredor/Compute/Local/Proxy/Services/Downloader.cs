@@ -60,32 +60,37 @@ namespace Cyredor.Compute.Local.Proxy.Services
 					while (downloadQueue.Count() != 0)
 					{
 						var currCalc = downloadQueue.Get();
-
-						RemoteServer remoteServer = serverHandler.GetServer(currCalc.ServerUrl);
-
-						// run download process based only on calc
-						if (!context.Calcs.Any(c => c.CalcId == currCalc.CalcId && c.ServerId == remoteServer.ServerId))
+						// The item leaves the queue also when its lookup fails, so the next one can run.
+						try
 						{
-							await FullDownload(currCalc, context, remoteServer, functionRequest);
+							RemoteServer remoteServer = serverHandler.GetServer(currCalc.ServerUrl);
+
+							// run download process based only on calc
+							if (!context.Calcs.Any(c => c.CalcId == currCalc.CalcId && c.ServerId == remoteServer.ServerId))
+							{
+								await FullDownload(currCalc, context, remoteServer, functionRequest);
+							}
+							else // download process based on localLibraryVersion, ie. if you are only downloading the whole localLibraryVersion
+							{
+								LocalModels.LibraryVersion lib = context.Calcs.Include(c => c.LibraryVersion).Single(c => c.CalcId == currCalc.CalcId && c.ServerId == remoteServer.ServerId).LibraryVersion;
+
+								LocalModels.LocalLibraryVersion localLibraryVersion = context.LocalLibraryVersions.Single(v => v.LibraryVersionId == lib.LibraryVersionId && v.ServerId == remoteServer.ServerId);
+
+								if (localLibraryVersion.InstallationStatus == 1) // completed in DB
+								{
+									PrintError("calc already downloaded");
+								}
+								else
+								{
+									Print("Downloading due to InstallationStatus == 0");
+									await this.FullDownload(currCalc, context, remoteServer, functionRequest);
+								}
+							}
 						}
-						else // download process based on localLibraryVersion, ie. if you are only downloading the whole localLibraryVersion
+						finally
 						{
-							LocalModels.LibraryVersion lib = context.Calcs.Include(c => c.LibraryVersion).Single(c => c.CalcId == currCalc.CalcId && c.ServerId == remoteServer.ServerId).LibraryVersion;
-
-							LocalModels.LocalLibraryVersion localLibraryVersion = context.LocalLibraryVersions.Single(v => v.LibraryVersionId == lib.LibraryVersionId && v.ServerId == remoteServer.ServerId);
-
-							if (localLibraryVersion.InstallationStatus == 1) // completed in DB
-							{
-								PrintError("calc already downloaded");
-							}
-							else
-							{
-								Print("Downloading due to InstallationStatus == 0");
-								await this.FullDownload(currCalc, context, remoteServer, functionRequest);
-							}
+							downloadQueue.Remove();
 						}
-
-						downloadQueue.Remove();
 					}
 
 				}
@@ -191,17 +196,24 @@ namespace Cyredor.Compute.Local.Proxy.Services
 					PrintError("caught start process timeout");
 				}
 
-				catch (Exception _)
+				catch (Exception e)
 				{
-					if (allTasks.Exception != null)
+					if (allTasks.Exception == null)
+					{
+						// Both downloads succeeded; marking, starting or warming up failed.
+						PrintError("error after download: " + e);
+						_logger.LogError("Error after download: " + e);
+						return false;
+					}
+					else
 					{
 						
 						this.PrintError("error in download: " + allTasks.Exception?.ToString());
 						_logger.LogError("Error in downloader: " + allTasks.Exception?.ToString());
 
-						if (File.Exists(installationDirectory))
+						if (Directory.Exists(installationDirectory))
 						{
-							File.Delete(installationDirectory);
+							Directory.Delete(installationDirectory, recursive: true);
 						}
 						
 						// rollback in changes
@@ -283,7 +295,9 @@ namespace Cyredor.Compute.Local.Proxy.Services
 			}
 			catch (IOException)
 			{
+				// A failed extraction fails the download, which then rolls back.
 				this.PrintError("zip err");
+				throw;
 			}
 
 			Print("download file task ending");

@@ -30,9 +30,8 @@ namespace Cyredor.Compute.Local.Proxy.Services
 
                     await socket.ConnectAsync(endpoint).ConfigureAwait(false);
 
-                    // The stream does not own the socket, so disposing the stream leaves the
-                    // socket open.
-                    return new NetworkStream(socket, false);
+                    // The stream owns the socket, so disposing the connection closes it.
+                    return new NetworkStream(socket, true);
                 },
                 SslOptions = null // this needs to be null
             };
@@ -50,7 +49,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
         /// </summary>
         public async Task<Tuple<bool,string>> InvokeSingle(LocalLibraryVersion libraryVersion, FunctionServiceBody body)
         {
-            HttpClient client = GetClient(libraryVersion.InvokeSocketFile);
+            using HttpClient client = GetClient(libraryVersion.InvokeSocketFile);
             StringContent content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"); ;
             HttpResponseMessage response = await client.PostAsync(_invokeEndpoint, content);
 
@@ -75,7 +74,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
             StringBuilder? results = null;
 
             // create the client
-            HttpClient client = GetClient(socketPath);
+            using HttpClient client = GetClient(socketPath);
 
             // ToList starts every post at once, so the sub-batches run in parallel before any
             // result is awaited.
@@ -115,7 +114,8 @@ namespace Cyredor.Compute.Local.Proxy.Services
                 // Drops the outer brackets of each response, which are assumed to be a JSON array.
                 results.Append(resTxt, 1, resTxt.Length - 2);
             }
-            // With no sub-batches, results is still null at this point.
+            // With no sub-batches, the result is an empty list.
+            results ??= new StringBuilder("[");
             results.Append("]");
 
             return new Tuple<bool, string>(true, results.ToString());
@@ -127,7 +127,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
         /// </summary>
         public async Task<HttpResponseMessage> TryWarmup(LibraryVersion version, LocalLibraryVersion libraryVersion)
         {
-            HttpClient client = GetClient(libraryVersion.InvokeSocketFile);
+            using HttpClient client = GetClient(libraryVersion.InvokeSocketFile);
 
             var body = new Proxy.Data.InvokeBody()
             {
@@ -201,8 +201,8 @@ namespace Cyredor.Compute.Local.Proxy.Services
 
             }
 
-            // Null when the batch has no inputs.
-            return bodies;
+            // Empty when the batch has no inputs or no items.
+            return bodies ?? new List<FunctionServiceBody>();
         }
 
 

@@ -50,7 +50,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
             var serialisedData = Newtonsoft.Json.JsonConvert.SerializeObject(usage, settings);
 
             // Blocks on the call; a failure throws, which skips the marking below and ends this
-            // run.
+            // server's turn in the run.
             string result = Call.GenericAsync(connection, "calcs/rawusage", serialisedData, CallType.POST).Result;
         }
 
@@ -73,52 +73,59 @@ namespace Cyredor.Compute.Local.Proxy.Services
 
                     foreach (var server in servers)
                     {
-
-                        // Untransmitted usage for one server before the current hour, oldest
-                        // first.
-                        List<LocalLibraryUsage> usages = context.LocalLibraryUsage
-                            .Where(x => x.ServerId == server.ServerId && x.DateUsed < currentDateHour && !x.Transmitted)
-                            .OrderBy(x => x.DateUsed)
-                            .ToList();
-
-                        // transform it into the DTO
-                        var groupUsageByCalc = usages.GroupBy(x => new
+                        // A server that fails is logged and the others are still sent.
+                        try
                         {
-                            x.DateUsed.Date, x.DateUsed.Hour, x.CalcId, x.JobNumber
-                        });
+                            // Untransmitted usage for one server before the current hour, oldest
+                            // first.
+                            List<LocalLibraryUsage> usages = context.LocalLibraryUsage
+                                .Where(x => x.ServerId == server.ServerId && x.DateUsed < currentDateHour && !x.Transmitted)
+                                .OrderBy(x => x.DateUsed)
+                                .ToList();
 
-                        if (groupUsageByCalc.Any())
-                        {
-                            // create a connection
-                            var connection = new Connection()
+                            // transform it into the DTO
+                            var groupUsageByCalc = usages.GroupBy(x => new
                             {
-                                RemoteServerAddress = server.ServerUrl, ServerAddress = server.ServerUrl
-                            };
-                            foreach (var groupItem in groupUsageByCalc)
+                                x.DateUsed.Date, x.DateUsed.Hour, x.CalcId, x.JobNumber
+                            });
+
+                            if (groupUsageByCalc.Any())
                             {
-                                // Job number, calc and hour match the group; the date, with its
-                                // exact time, and the client name come from the earliest entry.
-                                var useItem = groupItem.First();
-                                RawUsage rawUsage = new RawUsage
+                                // create a connection
+                                var connection = new Connection()
                                 {
-                                    CalcId = useItem.CalcId,
-                                    JobNumber = useItem.JobNumber,
-                                    Date = useItem.DateUsed,
-                                    Count = groupItem.Count(),
-                                    ClientName = useItem.ClientName
+                                    RemoteServerAddress = server.ServerUrl, ServerAddress = server.ServerUrl
                                 };
-
-                                // send the raw usage
-                                SendUsage(rawUsage, connection);
-                                // mark the entries as transmitted in the local db
-                                foreach (var item in groupItem)
+                                foreach (var groupItem in groupUsageByCalc)
                                 {
-                                    item.Transmitted = true;
+                                    // Job number, calc and hour match the group; the date, with its
+                                    // exact time, and the client name come from the earliest entry.
+                                    var useItem = groupItem.First();
+                                    RawUsage rawUsage = new RawUsage
+                                    {
+                                        CalcId = useItem.CalcId,
+                                        JobNumber = useItem.JobNumber,
+                                        Date = useItem.DateUsed,
+                                        Count = groupItem.Count(),
+                                        ClientName = useItem.ClientName
+                                    };
+
+                                    // send the raw usage
+                                    SendUsage(rawUsage, connection);
+                                    // mark the entries as transmitted in the local db
+                                    foreach (var item in groupItem)
+                                    {
+                                        item.Transmitted = true;
+                                    }
+                                    // Saved per group, so groups already sent stay marked if a later
+                                    // send fails.
+                                    context.SaveChanges();
                                 }
-                                // Saved per group, so groups already sent stay marked if a later
-                                // send fails.
-                                context.SaveChanges();
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            _logger.LogError($"error transmitting usage to {server.ServerUrl}\n" + ex);
                         }
                     }
 
