@@ -306,6 +306,9 @@ namespace Cyredor.Compute.Gh
 
 		private static bool GrasshopperCanHandle(object o)
 		{
+			// a null value is kept as an empty item
+			if (o == null)
+				return true;
 			var res = o.GetType();
 			if (res.IsValueType || res == typeof(string) || o is IGH_Goo)
 				return true;
@@ -432,12 +435,13 @@ namespace Cyredor.Compute.Gh
 			}
 
 			// add new outputs
-			var paramNames = Params.Output.Select(x => x.Name).ToList();
+			// matched by NickName, as the outputs kept above and RestoreTopology are
+			var paramNames = Params.Output.Select(x => x.NickName).ToList();
 			for (int index = 0; index < _layers.Count; index++)
 			{
 				var param = _layers.ElementAt(index).Value.Param;
 
-				if (!paramNames.Contains(param.Name))
+				if (!paramNames.Contains(param.NickName))
 				{
 					Params.RegisterOutputParam(param);
 				}
@@ -578,8 +582,8 @@ namespace Cyredor.Compute.Gh
 					throw;
 				}
 
-				// handle results from the API call
-				if (this.InPreSolve)
+				// handle results from the API call, which come in the second pass
+				if (!this.InPreSolve && topologyOK)
 				{
 					_responses = responses;
 					GetLayers();

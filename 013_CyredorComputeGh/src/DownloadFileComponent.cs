@@ -63,11 +63,10 @@ namespace Cyredor.Compute.Gh
             bool download = false;
             DA.GetData(2, ref download);
 
-            // When Download is false nothing runs and the output is set to an empty string, not
-            // false.
+            // When Download is false nothing runs and the output is false.
             if (!download)
             {
-                DA.SetData(0, string.Empty);
+                DA.SetData(0, false);
                 return;
             }
 

@@ -99,9 +99,8 @@ namespace Cyredor.Compute.Gh
 			if (_printing == 0 && !_inError)
 			{
 				this.ClearRuntimeMessages();
-				// dir and filename are joined as given, so the file path is correct only when dir
-				// ends with a separator.
-				this.FileNameAndPath = dir + filename;
+				// dir and filename are joined with a separator where dir has none.
+				this.FileNameAndPath = System.IO.Path.Combine(dir, filename);
 				this.Path = dir;
 				this.Html = html;
 			}
@@ -119,12 +118,13 @@ namespace Cyredor.Compute.Gh
 
 		private void OpenPDF(Object sender, EventArgs e)
 		{
-			// OpenPDF only acts once a print has finished and the stored path exists.
-			if (this.FileNameAndPath != null && File.Exists(this.FileNameAndPath))
+			// OpenPDF only acts once a print has finished and the file it opens exists.
+			string pdfPath = this.FileNameAndPath + (this.FileNameAndPath?.EndsWith(".pdf") == true ? "" : ".pdf");
+			if (this.FileNameAndPath != null && File.Exists(pdfPath))
 			{
 				ProcessStartInfo startInfo = new ProcessStartInfo
 				{
-					FileName = this.FileNameAndPath + (this.FileNameAndPath.EndsWith(".pdf") ? "" : ".pdf"),
+					FileName = pdfPath,
 					UseShellExecute = true
 				};
 				Process.Start(startInfo);

@@ -38,7 +38,8 @@ namespace Cyredor.Compute.Gh
                 Thread.Sleep(200);
             }
             
-            this.Populate(editor.MainMenuStrip);
+            // The menu belongs to the editor's UI thread, so it is changed there.
+            editor.Invoke(new Action(() => this.Populate(editor.MainMenuStrip)));
         }
 
         void Populate(MenuStrip mms)
@@ -69,6 +70,9 @@ namespace Cyredor.Compute.Gh
             // Only ComputeGh_v2 components in the active canvas document are collected; other
             // objects are ignored.
             GH_Document doc = Instances.ActiveCanvas.Document;
+            // With no document open there are no components to upgrade.
+            if (doc == null)
+                return;
             
             var allObjects = doc.Objects;
 

@@ -371,11 +371,10 @@ namespace Grasshopper.Kernel
         public List<Task<T>> TaskList { get; } = new();
         public CancellationToken CancelToken { get; } = CancellationToken.None;
 
-        /// <summary>The result of the task the current iteration started, once it is done.</summary>
+        /// <summary>The result of the task the current iteration started, in the solve pass; none in pre-solve.</summary>
         protected bool GetSolveResults(IGH_DataAccess DA, out T result)
         {
-            var task = InPreSolve ? (TaskList.Count > _firstTaskOfIteration ? TaskList[_firstTaskOfIteration] : null)
-                : _tasksByIteration.GetValueOrDefault(DA.Iteration);
+            var task = InPreSolve ? null : _tasksByIteration.GetValueOrDefault(DA.Iteration);
             if (task == null) { result = default; return false; }
             result = task.GetAwaiter().GetResult();
             return true;

@@ -164,5 +164,9 @@ public class GhTests
         var read = new GH_FileResult();
         read.Read(archive);
         Assert.Equal((result.FileResult.FileName, result.FileResult.DownloadUri), (read.FileResult.FileName, read.FileResult.DownloadUri));
+
+        // it casts only to a file result
+        Assert.True(result.CastTo(out FileResult _));
+        Assert.False(result.CastTo(out string _));
     }
 }

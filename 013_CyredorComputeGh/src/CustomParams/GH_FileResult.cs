@@ -64,8 +64,14 @@ namespace Cyredor.Compute.Gh.CustomParams
 
         public bool CastTo<T>(out T target)
         {
-            target = (T)(object)this.FileResult;
-            return true;
+            // Only a file result target takes the value; any other type is refused.
+            if (typeof(T).IsAssignableFrom(typeof(FileResult)))
+            {
+                target = (T)(object)this.FileResult;
+                return true;
+            }
+            target = default;
+            return false;
         }
 
         public IGH_Goo Duplicate()
