@@ -54,7 +54,7 @@ namespace DefaultLibInstall
             // versions.
             if (!excelContents.Any(s => s.LibraryId == libId)) //need to install
             {
-                excelContents.Add(new Service { Name = l.Name, LatestVersion = version.Version, UserVersion = "latest", LibraryId = libId, Enabled = true });
+                excelContents.Add(new Service { Name = l.Name, LatestVersion = version?.Version, UserVersion = "latest", LibraryId = libId, Enabled = true });
                 File.WriteAllText(excelLocation, JsonConvert.SerializeObject(excelContents));
             }
             else
@@ -64,7 +64,7 @@ namespace DefaultLibInstall
                 {
                     // Remove and re-add moves the re-enabled entry to the end of the file's list.
                     excelContents.Remove(contentLib);
-                    contentLib.LatestVersion = version.Version;
+                    contentLib.LatestVersion = version?.Version;
                     contentLib.UserVersion = "latest";
                     contentLib.Enabled = true;
                     excelContents.Add(contentLib);
@@ -77,7 +77,7 @@ namespace DefaultLibInstall
             DirectoryInfo d = new DirectoryInfo(proxyLocation);
 
             // warm up the library only when the local proxy is installed and running
-            if (d.GetFiles("*").Length != 0 && IsProcessRunning("cyredor.compute.local.proxy"))
+            if (version != null && d.Exists && d.GetFiles("*").Length != 0 && IsProcessRunning("cyredor.compute.local.proxy"))
             {
                 await Call.WarmupByLibraryVersion(connection, version.LibraryVersionId);
             }

@@ -10,12 +10,9 @@ public class InstallTests
     private static readonly string DataHome = StandIn.UseDataHome("defaultlibinstall");
     private static readonly string Settings = Path.Combine(DataHome, "Cyredor", "Compute");
 
+    // the proxy was never installed here: no Local/Proxy folder, no proxy to warm up
     [ModuleInitializer]
-    public static void Init()
-    {
-        // the proxy's install folder, empty: no proxy to warm up
-        Directory.CreateDirectory(Path.Combine(Settings, "Local", "Proxy"));
-    }
+    public static void Init() => Directory.CreateDirectory(Settings);
 
     [Fact]
     public void MainInstallsTheDefaultLibraryAndReenablesIt()
