@@ -156,7 +156,9 @@ namespace DorlaDor
 
             // Check version of latest release
             global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is the downloaded version more up-to-date than the current version?");
-            var blobFileVersion = new Version(FileVersionInfo.GetVersionInfo(_path).FileVersion);
+            // compared on three parts, as the current version is
+            var blobFileVersionFull = new Version(FileVersionInfo.GetVersionInfo(_path).FileVersion);
+            var blobFileVersion = new Version($"{blobFileVersionFull.Major}.{blobFileVersionFull.Minor}.{blobFileVersionFull.Build}");
 
             if (version.CompareTo(blobFileVersion) >= 0)
             {
