@@ -395,6 +395,8 @@ namespace Grasshopper.Kernel
                 if (TaskList.Count > _firstTaskOfIteration) _tasksByIteration[i] = TaskList[_firstTaskOfIteration];
             }
             InPreSolve = false;
+            // only what the solve pass sets is the component's output
+            foreach (var output in Params.Output) output.ClearData();
             for (int i = 0; i < Iterations(); i++) SolveInstance(new GH_DataAccess(this, i));
         }
     }
