@@ -381,7 +381,6 @@ namespace Grasshopper.Kernel
         }
 
         private readonly Dictionary<int, Task<T>> _tasksByIteration = new();
-        private int _firstTaskOfIteration;
 
         internal override void Solve()
         {
@@ -390,9 +389,9 @@ namespace Grasshopper.Kernel
             InPreSolve = true;
             for (int i = 0; i < Iterations(); i++)
             {
-                _firstTaskOfIteration = TaskList.Count;
+                var firstTaskOfIteration = TaskList.Count;
                 SolveInstance(new GH_DataAccess(this, i));
-                if (TaskList.Count > _firstTaskOfIteration) _tasksByIteration[i] = TaskList[_firstTaskOfIteration];
+                if (TaskList.Count > firstTaskOfIteration) _tasksByIteration[i] = TaskList[firstTaskOfIteration];
             }
             InPreSolve = false;
             // only what the solve pass sets is the component's output
