@@ -50,7 +50,7 @@ public static class Proxy
     private static void Launch(string migration)
     {
         using (var db = Db()) db.GetService<IMigrator>().Migrate(migration);
-        var bin = Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", "011_Cyredor");
+        var bin = Regex.Replace(AppContext.BaseDirectory, @"tests[/\\][^/\\]+", "Cyredor.Compute.Local.Proxy");
         var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, "Cyredor.Compute.Local.Proxy.dll")}\" --contentRoot \"{bin}\"")
         { WorkingDirectory = WorkFolder, RedirectStandardOutput = true };
         _process = Process.Start(info)!;
