@@ -11,7 +11,7 @@ namespace Cyredor.Compute.Dyn
 
         private static readonly object _lock = new object();
 
-        public static void Initiatilise()
+        public static void Initialise()
         {
             // Unlocked fast path: once set, later calls return without touching the SDK again.
             if (_initialised) return;

@@ -140,7 +140,7 @@ namespace Cyredor.Compute.Dyn.Nodes
         // Stores the data passed in from Dynamo and passes it to the cloud
         private async void DataBridgeCallback(Object obj)
         {
-            Logging.Initiatilise();
+            Logging.Initialise();
 
             try
             {
@@ -544,7 +544,6 @@ namespace Cyredor.Compute.Dyn.Nodes
 
                 foreach (var response in _responses)
                 {
-                    response.GetType();
                     if (!(response is DrameZoResult result))
                     {
                         AddLayerItem("result", ParseResult(response), "No description is available for this result");

@@ -16,7 +16,7 @@ using VMDataBridge;
 
 namespace Cyredor.Compute.Dyn.Nodes
 {
-    public class ComputeDynCustomization2 : INodeViewCustomization<ComputeDynTest>
+    public class ComputeDynTestCustomization : INodeViewCustomization<ComputeDynTest>
     {
         ComputeDynTest _computeDyn;
         DynamoViewModel _dynamoViewModel;
