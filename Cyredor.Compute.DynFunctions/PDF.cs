@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using Autodesk.DesignScript.Runtime;
 using Cyredor.Compute.Connect;
 
@@ -35,8 +34,7 @@ namespace Cyredor.Compute.DynFunctions
                 Locale = Cyredor.Compute.Connect.PDF.Locale.en,
             };
 
-            // Both constructor arguments are passed as their defaults.
-            Connection connection = new Connection(default(ConfigMode?), default(Task<string>));
+            Connection connection = new Connection();
 
             // Blocks until the remote call finishes; a failure surfaces as an exception from Wait
             // rather than a false return, so true only means the call completed.
