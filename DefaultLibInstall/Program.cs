@@ -20,9 +20,9 @@ namespace DefaultLibInstall
             // Initial count 0 means this process cannot acquire the semaphore unless another
             // process releases it first.
             // Named semaphores exist only on Windows; elsewhere the install goes on without the wait.
-            using var mutex = OperatingSystem.IsWindows() ? new Semaphore (0, 1, "DRAMEZO_PROXY_STARTUP_SEMAPHORE" ) : null;
+            using var semaphore = OperatingSystem.IsWindows() ? new Semaphore (0, 1, "DRAMEZO_PROXY_STARTUP_SEMAPHORE" ) : null;
             // Waits at most ten seconds; on timeout nothing is installed and the program exits.
-            if (mutex == null || mutex.WaitOne (10000))
+            if (semaphore == null || semaphore.WaitOne (10000))
             {
                 List<int> libIds = new List<int>() { 14 };
 
@@ -73,7 +73,6 @@ namespace DefaultLibInstall
             }
 
             string proxyLocation = Path.Combine(installLocation, "Local", "Proxy");
-            string execLocation = Path.Combine(installLocation, "Local", "Proxy", "ac-local");
             DirectoryInfo d = new DirectoryInfo(proxyLocation);
 
             // warm up the library only when the local proxy is installed and running
