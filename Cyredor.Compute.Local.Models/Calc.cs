@@ -105,7 +105,7 @@ namespace Cyredor.Compute.Local.Models
 	/// Packs a change log into one text column: FS separates revision from description, and RS
 	/// separates entries.
 	/// </summary>
-	internal static class ChangeLogEntryExtentions
+	internal static class ChangeLogEntryExtensions
 	{
 		internal static string ToDelimitedString(this List<ChangeLogEntry>? input)
 		{
