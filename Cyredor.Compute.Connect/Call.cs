@@ -77,13 +77,8 @@ namespace Cyredor.Compute.Connect
 
             string url = serverAddress + endpoint;
 
-            // The Lazy is created and read at once, so every call builds a fresh client through
-            // InitClient.
-            Lazy<HttpClient> Client = new Lazy<HttpClient>(() =>
-            {
-                return Cyredor.Compute.Connect.Client.InitClient(connection);
-            });
-            var HttpClient = Client.Value;
+            // Every call builds a fresh client through InitClient.
+            var httpClient = Client.InitClient(connection);
 
             // default calltype
             if (callType == CallType.INFERRED && string.IsNullOrEmpty(body))
@@ -98,10 +93,10 @@ namespace Cyredor.Compute.Connect
             string result;
             if (Config.Mode == ConfigMode.FUNC_SERVICE)
             {
-                result = await MakeUDSRequest(url, connection, callType, body, HttpClient);
+                result = await MakeUDSRequest(url, connection, callType, body, httpClient);
             } else
             {
-                result = await MakeHttpRequest(url, token, connection, callType, body, HttpClient);
+                result = await MakeHttpRequest(url, token, connection, callType, body, httpClient);
             }
 
             watch.Stop();

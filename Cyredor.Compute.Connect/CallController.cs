@@ -295,14 +295,14 @@ namespace Cyredor.Compute.Connect
                 // ParallelSwitch requests.
                 bool executeInParallel = passengers.Count >= this.CallConfiguration.ParallelSwitch;
                 var callResult = await Call.ExecuteCalculationAsync(this.Connection, calcData ,true, newBatchInput, resultType, false, parallel: executeInParallel);
-                var jsonResults = JArray.Parse((string)callResult.Output);
+                var jsonResults = JArray.Parse(callResult.Output);
 
                 for (int i = 0; i < jsonResults.Count; i++)
                 {
 
-                    var lobsterJson = ((JToken)jsonResults[i]).ToString();
+                    var resultJson = jsonResults[i].ToString();
 
-                    object parsedResults = passengers[i].Input.AutoDeserialiseResult ? Json.ParseResultJson(lobsterJson) : lobsterJson;
+                    object parsedResults = passengers[i].Input.AutoDeserialiseResult ? Json.ParseResultJson(resultJson) : resultJson;
 
                     passengers[i].Result = parsedResults;
                     passengers[i].Tsc.SetResult(passengers[i]);
