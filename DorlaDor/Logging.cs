@@ -11,7 +11,7 @@ namespace DorlaDor
         private static string dsn = "<SENTRY_DSN>";
         public static IDisposable Logger;
 
-        public static void Initiatilise()
+        public static void Initialise()
         {
             // Configure Sentry to set the user in scope
             SentrySdk.ConfigureScope(scope =>

@@ -46,15 +46,15 @@ namespace DorlaDor
             {
                 if (fullLogging)
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Information);
+                    Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Information);
                 }
                 else
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Fatal);
+                    Cyredor.Compute.DesktopUtils.Logging.Initialise(ClientApplication.Updater, Serilog.Events.LogEventLevel.Fatal);
                 }
 
-                Logging.Initiatilise();
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Initialise logger");
+                Logging.Initialise();
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Initialise logger");
             }
             catch (Exception e)
             {
@@ -94,30 +94,30 @@ namespace DorlaDor
 
         private async void CheckForUpdates()
         {
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Get version.txt from blob");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Get version.txt from blob");
             // Get version.txt
             var currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
             var version = new Version($"{currentVersion.Major}.{currentVersion.Minor}.{currentVersion.Build}");
             var upToDate = await Api.CompareVersions(version);
 
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Version in version.txt is lower than or equal to the installed version?");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Version in version.txt is lower than or equal to the installed version?");
             if (upToDate)
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
                 UpdateMessage.Text = $"You already have the latest {Globals.AppName}! {version}";
                 OkBtn.Visibility = Visibility.Visible;
 
                 //Check if program was called on startup
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is the program running on startup?");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is the program running on startup?");
                 if (_startUp)
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
-                    global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Start proxy");
+                    Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
+                    Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Start proxy");
                     StartProxy();
                 }
                 else
                 {
-                    global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+                    Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
                 }
 
                 if (!_showProgress)
@@ -128,10 +128,10 @@ namespace DorlaDor
             }
             else
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
 
                 // Get latest installer
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Download latest version");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Download latest version");
 
                 // Request new release
                 RunUpdate(await Api.GetInstaller(), version);
@@ -147,7 +147,7 @@ namespace DorlaDor
             // Check if file was downloaded correctly
             if (!File.Exists(_path))
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("download file does not exist");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("download file does not exist");
                 UpdateMessage.Text = "Something went wrong, try again later... ಥ_ಥ";
                 OkBtn.Visibility = Visibility.Visible;
                 this.Close();
@@ -155,27 +155,27 @@ namespace DorlaDor
             }
 
             // Check version of latest release
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is the downloaded version more up-to-date than the current version?");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is the downloaded version more up-to-date than the current version?");
             // compared on three parts, as the current version is
             var blobFileVersionFull = new Version(FileVersionInfo.GetVersionInfo(_path).FileVersion);
             var blobFileVersion = new Version($"{blobFileVersionFull.Major}.{blobFileVersionFull.Minor}.{blobFileVersionFull.Build}");
 
             if (version.CompareTo(blobFileVersion) >= 0)
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
                 UpdateMessage.Text = $"You already have the latest {Globals.AppName}! {version}";
                 OkBtn.Visibility = Visibility.Visible;
                 if (!_showProgress)
                 {
                     StartProxy();
-                    global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Start proxy");
+                    Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Start proxy");
                     this.Close();
                 }
                 return;
             }
 
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is Rhino/Revit/Dynamo/Proxy running?");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Is Rhino/Revit/Dynamo/Proxy running?");
             bool updateQiet = false;
             string processName = string.Empty;
             List<string> programs = new List<string>();
@@ -196,17 +196,17 @@ namespace DorlaDor
 
             if (_showProgress | updateQiet)
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes (or _showProgress == true)");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes (or _showProgress == true)");
                 this.Show();
                 YesBtn.Visibility = Visibility.Visible;
                 NoBtn.Visibility = Visibility.Visible;
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Ask the user if they want to update");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Ask the user if they want to update");
                 UpdateMessage.Text = $"{Globals.AppName} {blobFileVersion} is available! Do you want to install it now?";
             }
             else
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Run 'quiet' update (do not open installer)");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Run 'quiet' update (do not open installer)");
                 Process.Start(_path, "/SP- /VERYSILENT /SUPPRESSMSGBOXES");
                 this.Close();
             }
@@ -230,21 +230,21 @@ namespace DorlaDor
 
         private void Yes_Click(object sender, RoutedEventArgs e)
         {
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("If the proxy is running, property close by sending ctrl-c signal");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Yes");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("If the proxy is running, property close by sending ctrl-c signal");
             if (IsProcessRunning(_proxyName, out string processName))
             {
                 // Stop the proxy gently to allow it to gracefully close http servers.
                 KillProcess(Process.GetProcessesByName(processName)[0]);
             }
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Run installer 'loud'");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Run installer 'loud'");
             Process.Start(_path);
             this.Close();
         }
 
         private void No_Click(object sender, RoutedEventArgs e)
         {
-            global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
+            Cyredor.Compute.DesktopUtils.Logging.Logger.Information("No");
             this.Close();
         }
 
@@ -278,7 +278,7 @@ namespace DorlaDor
             var exists = IsProcessRunning(_proxyName, out string p);
             if (exists)
             {
-                global::Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Proxy already running, do not start proxy");
+                Cyredor.Compute.DesktopUtils.Logging.Logger.Information("Proxy already running, do not start proxy");
                 return;
 
             }
