@@ -96,7 +96,7 @@ namespace Cyredor.Compute.Excel
 
 				if (synchronous)
 				{
-					var syncResult = await global::Cyredor.Compute.Connect.Call.ExecuteCalculationAsync(Client.Connection,
+					var syncResult = await Cyredor.Compute.Connect.Call.ExecuteCalculationAsync(Client.Connection,
 						Lookup.idToCalcs[_calcId],
 						batch: false,
 						inputs: argsDictionary,
@@ -715,7 +715,7 @@ namespace Cyredor.Compute.Excel
 				throw new FileOutputException("Error: file path cannot be null when using file outputs");
 			}
 			
-			var fnc = new global::Cyredor.Compute.Connect.Internal.FileNameController(false);
+			var fnc = new Cyredor.Compute.Connect.Internal.FileNameController(false);
 			
 			// The user's name is kept but the extension comes from the download link, so a path
 			// ending ".txt" still saves with the link's extension.
@@ -727,7 +727,7 @@ namespace Cyredor.Compute.Excel
 			string pathCombined = Path.Combine(directory, fileName);
 
 			// Blocks the calling thread until the download completes.
-			byte[] bytes = global::Cyredor.Compute.Connect.FileIO.GetFileFromBlobAsync(responseUri.OriginalString).Result;
+			byte[] bytes = Cyredor.Compute.Connect.FileIO.GetFileFromBlobAsync(responseUri.OriginalString).Result;
 
 			File.WriteAllBytes(pathCombined, bytes);
 

@@ -24,7 +24,7 @@ namespace Cyredor.Compute.Excel
             UserName = XlApp.UserName;
         }
 
-        public static void DiposeXlResources()
+        public static void DisposeXlResources()
         {
             XlApp = null;
         }

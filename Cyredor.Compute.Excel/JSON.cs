@@ -267,13 +267,13 @@ namespace Cyredor.Compute.Excel
             {
                 // Text that is already a JSON object or array is inserted raw so it nests; other
                 // text is quoted.
-                return JsonCovertTextIfNotJson(text);
+                return JsonConvertTextIfNotJson(text);
             }
             
             return JsonConvert.SerializeObject(item);
         }
 
-        private static string JsonCovertTextIfNotJson(string text)
+        private static string JsonConvertTextIfNotJson(string text)
         {
             // Try the input as a JSON object first
             try

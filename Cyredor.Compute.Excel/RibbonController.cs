@@ -26,7 +26,7 @@ namespace Cyredor.Compute.Excel
       {
         // cleanup
         Common.Dispose();
-        ExcelResources.DiposeXlResources();
+        ExcelResources.DisposeXlResources();
         Serilog.Log.CloseAndFlush();
 
         base.OnBeginShutdown(ref custom); // (A do-nothing method in the ExcelRibbon implementation, but good practice to call it.)

@@ -6,7 +6,7 @@ using static Cyredor.Compute.DesktopUtils.Logging;
 namespace Cyredor.Compute.Excel
 {
   /// <summary>
-  /// Interaction logic for status.xaml
+  /// Interaction logic for Status.xaml
   /// </summary>
   public partial class Status : Window
   {
