@@ -9,7 +9,7 @@ namespace Cyredor.Compute.Local.Proxy
     public partial class FunctionSandbox : IDisposable
     {
         private PSID _pAppContainerSid;
-        private bool _appContainerSidCreateded = false;
+        private bool _appContainerSidCreated = false;
         private string _workingDirectory;
         private readonly string _args;
         private readonly string[] _readFileFolders;
@@ -114,7 +114,7 @@ namespace Cyredor.Compute.Local.Proxy
 
                     // Set on both the created and derived paths so Dispose knows there is a SID to
                     // free.
-                    _appContainerSidCreateded = true;
+                    _appContainerSidCreated = true;
                 }
             }
         }
@@ -133,13 +133,13 @@ namespace Cyredor.Compute.Local.Proxy
             {
                 try
                 {
-                    if (_appContainerSidCreateded)
+                    if (_appContainerSidCreated)
                     {
                         unsafe
                         {
                             PInvoke.FreeSid(_pAppContainerSid);
                             _pAppContainerSid = new PSID(null);
-                            _appContainerSidCreateded = false;
+                            _appContainerSidCreated = false;
                         }
                     }
                 }

@@ -225,7 +225,7 @@ namespace Cyredor.Compute.Local.Proxy.Services
                 JArray subList = new JArray();
                 while (subList.Count < minSize && groupCounter < list.Count)
                 {
-                    subList.Add((list[groupCounter++]));
+                    subList.Add(list[groupCounter++]);
                 }
                 if (subList.Count > 0)
                 {
