@@ -176,15 +176,15 @@ public class CalcRecord
         return parsedResult;
     }
 
-    private async Task<DrameZoResult?> ParseSingleOutputAsync(DrameZoResult? DrameZoResult, HttpClient httpClient, bool downloadFiles = false)
+    private async Task<DrameZoResult?> ParseSingleOutputAsync(DrameZoResult? drameZoResult, HttpClient httpClient, bool downloadFiles = false)
     {
         // With downloadFiles false the result is returned untouched and no request is made, so a
         // null result is returned as null.
         if (downloadFiles)
-            foreach (var result in DrameZoResult.DrameZoResultFileItems)
+            foreach (var result in drameZoResult.DrameZoResultFileItems)
                 result.FileData = await DownloadFile(result.FileLink, httpClient);
 
-        return DrameZoResult;
+        return drameZoResult;
     }
 
     /// <summary>

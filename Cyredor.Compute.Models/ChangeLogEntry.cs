@@ -19,7 +19,7 @@ public class ChangeLogEntry
     public string Description { get; set; }
 }
 
-internal static class ChangeLogEntryExtentions
+internal static class ChangeLogEntryExtensions
 {
     /// <summary>
     /// Converts a list of ChangeLogEntry objects to a single string that can be stored in a database

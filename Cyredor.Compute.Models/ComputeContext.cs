@@ -55,16 +55,16 @@ public class ComputeContext : DbContext
         // rows; e.g. ["a","b"] is stored as RS a RS b, while a row "a,b" without the leading RS is
         // split on commas.
         modelBuilder.Entity<Calc>().Property(e => e.Assumptions).HasConversion(
-            v => "\u001e" + string.Join("\u001e", v),
-            v => v.Split((v.StartsWith("\u001e") ? "\u001e" : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
+            v => Constants.RS + string.Join(Constants.RS, v),
+            v => v.Split((v.StartsWith(Constants.RS) ? Constants.RS : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
 
         modelBuilder.Entity<Calc>().Property(e => e.AdditionalInformationLinks).HasConversion(
-           v => "\u001e" + string.Join("\u001e", v),
-           v => v.Split((v.StartsWith("\u001e") ? "\u001e" : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
+           v => Constants.RS + string.Join(Constants.RS, v),
+           v => v.Split((v.StartsWith(Constants.RS) ? Constants.RS : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
 
         modelBuilder.Entity<Calc>().Property(e => e.Revisions).HasConversion(
-          v => "\u001e" + string.Join("\u001e", v),
-          v => v.Split((v.StartsWith("\u001e") ? "\u001e" : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
+          v => Constants.RS + string.Join(Constants.RS, v),
+          v => v.Split((v.StartsWith(Constants.RS) ? Constants.RS : ",").ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList());
 
         modelBuilder.Entity<Calc>().Property(e => e.Tags).HasConversion(
             v => string.Join(",", v),
