@@ -47,17 +47,17 @@ namespace Cyredor.Compute.DotNetSdk
         /// Creates an <see cref="DrameZoResult"/> for for returning the results of  
         /// on Cyredor.Compute calculations. This constructor is to be used when file outputs are present.
         /// </summary>
-        /// <param name="cyredorComptueResultFiles">Stores all additional files.</param>
-        public DrameZoResult(DrameZoResultFiles cyredorComptueResultFiles)
+        /// <param name="drameZoResultFiles">Stores all additional files.</param>
+        public DrameZoResult(DrameZoResultFiles drameZoResultFiles)
         {
             // The list references are shared with the source object, not copied, so adding a
             // remark here also adds it to the source's list.
-            Remarks = cyredorComptueResultFiles.Remarks;
-            Warnings = cyredorComptueResultFiles.Warnings;
-            Errors = cyredorComptueResultFiles.Errors;
-            DrameZoReport_HTML = cyredorComptueResultFiles.DrameZoReport_HTML;
-            DrameZoReport = cyredorComptueResultFiles.DrameZoReport;
-            DrameZoResultItems = cyredorComptueResultFiles.DrameZoResultItems;
+            Remarks = drameZoResultFiles.Remarks;
+            Warnings = drameZoResultFiles.Warnings;
+            Errors = drameZoResultFiles.Errors;
+            DrameZoReport_HTML = drameZoResultFiles.DrameZoReport_HTML;
+            DrameZoReport = drameZoResultFiles.DrameZoReport;
+            DrameZoResultItems = drameZoResultFiles.DrameZoResultItems;
             // File items are not mapped across; the list always starts empty so that callers can
             // append to it without a null check.
             DrameZoResultFileItems = new List<DrameZoResultFileItem>();
