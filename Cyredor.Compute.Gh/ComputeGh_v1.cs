@@ -613,7 +613,7 @@ namespace Cyredor.Compute.Gh
 			DesktopUtils.Client.Connection.JobNumber = UserSettings.Get("jobNumber");
 			DesktopUtils.Client.Connection.ClientName = "grasshopper";
 			
-			return (await Call.ExecuteCalculationAsync(DesktopUtils.Client.Connection, callData, null)).Select(x => (object)x.Result).ToList();
+			return (await Call.ExecuteCalculationAsync(DesktopUtils.Client.Connection, callData, null)).Select(x => x.Result).ToList();
 		}
 
 		public Dictionary<string, List<Object>> GetFlattenedData()
